@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace BriveRa.Exceptions
+{
+	/// <summary>
+	/// Exception concernant des informations invalides du formulaire de création d'une requête.
+	/// </summary>
+	[SuppressMessage("ReSharper", "StyleCop.SA1649", Justification = "Reviewed. Suppression is OK here.")]
+    public class InvalidInformationException : Exception
+    {
+        /// <summary>
+        /// Nom de l'information.
+        /// </summary>
+        public string InformationName { get; }
+
+        /// <summary>
+        /// Information concerne un service spécifique.
+        /// </summary>
+        public bool IsSpecific { get; set; }
+
+        /// <summary>
+        /// Représente la présence d'un message d'exception.
+        /// </summary>
+        public bool HasMessage { get; }
+
+        /// <summary>
+        /// Constructeur pour acces a informationName sans messages (exceptions sans message).
+        /// </summary>
+        /// <param name="informationName">Nom de l'information.</param>
+        public InvalidInformationException(string informationName)
+        {
+            this.InformationName = informationName;
+        }
+
+        /// <summary>
+        /// Constructeur avec message simple et information name pour l'implementation et utilisation du nom information (exceptions avec message).
+        /// </summary>
+        /// <param name="informationName">Nom de l'information.</param>
+        /// <param name="message">Message d'exception.</param>
+        /// <param name="isSpecific">Information concerne un service spécifique (Optionnel - False par défaut).</param>
+        public InvalidInformationException(string informationName, string message, bool isSpecific = false)
+            : base(message)
+        {
+            this.HasMessage = true;
+            this.InformationName = informationName;
+            this.IsSpecific = isSpecific;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace BriveRa.Models
+{
+    /// <summary>
+    /// Holds no data.
+    /// </summary>
+    public class ForwardGeocodingResponse
+    {
+        public ForwardGeocodingResponse()
+        {
+
+        }
+    }
+}
