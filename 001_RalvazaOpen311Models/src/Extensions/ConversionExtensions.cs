@@ -1,4 +1,3 @@
-using Ralvaza.Open311.Models.Dictionaries;
 using Ralvaza.Open311.Models.Georeport;
 
 namespace Ralvaza.Open311.Models.Extensions

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Ralvaza.Open311.Models.Dictionaries;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
