@@ -30,7 +30,9 @@ namespace Ralvaza.Open311.Models.Georeport
     public enum GeoreportRequestStatusDTO
     {
         Open,
-        Closed
+        Closed,
+        Pending,
+        open = Pending
     }
     [JsonConverter(typeof(StringEnumConverter))]
     public enum GeoreportRequestStatusDetailedDTO
@@ -45,7 +47,30 @@ namespace Ralvaza.Open311.Models.Georeport
         PublicWorksCompleted,
         PublicWorksCompletedSheduledLater,
         PublicWorksCompletedRequiresNoAction,
-        PublicWorksInterrupted
+        PublicWorksInterrupted,
+        Validated,
+        WorkInSchedule,
+        WorkInProgress,
+        AffectationError,
+        ProcessValidationInProgress,
+        OutOfRange,
+        WorkPerformed,
+        WorkReceipt,
+        ServiceDoneNoted,
+        Refused,
+        ClosedDuplicate,
+        Unknown,
+        open = Validated,
+        OpenSubmitted = Validated,
+        OpenPlanned = WorkInSchedule,
+        OpenInProgress = WorkInProgress,
+        _2 = WorkInProgress,
+        OpenInvestigationPending = ProcessValidationInProgress,
+        ClosedNotactionable = OutOfRange,
+        ClosedCompleted = WorkPerformed,
+        ClosedReadyForClosure = WorkReceipt,
+        ClosedResolved = ServiceDoneNoted,
+        ClosedUnresolved = Refused
     }
 
     public class GeoreportServiceDTO

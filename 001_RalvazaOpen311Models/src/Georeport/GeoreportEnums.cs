@@ -57,7 +57,18 @@ namespace Ralvaza.Open311.Models.Georeport
         PUBLIC_WORKS_COMPLETED_SCHEDULED_LATER,
         PUBLIC_WORKS_COMPLETED_REQUIRES_NO_ACTION,
         PUBLIC_WORKS_INTERRUPTED, 
-     
+        Validated,
+        WorkInSchedule,
+        WorkInProgress,
+        AffectationError,
+        ProcessValidationInProgress,
+        OutOfRange,
+        WorkPerformed,
+        WorkReceipt,
+        ServiceDoneNoted,
+        Refused,
+        state_anomaly_error,
+        closed
     }
     [JsonConverter(typeof(StringEnumConverter))]
     public enum GeoreportServiceType

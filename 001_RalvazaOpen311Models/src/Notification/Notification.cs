@@ -8,8 +8,11 @@ namespace Ralvaza.Open311.Models.Notification
         Free,
         SequenceNumberUpdated,
         GenericRequestUpdated,
-        SpecificRequestUpdated
-
+        SpecificRequestUpdated,
+        Test,
+        OpenRequestStateChanged,
+        NewRequestCreated,
+        RequestCommentCreated
     }
 
     /// <summary>

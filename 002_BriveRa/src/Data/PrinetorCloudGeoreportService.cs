@@ -16,6 +16,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using NullValueHandling = Flurl.NullValueHandling;
+using TenantType = Ralvaza.Open311.Models.TenantKindDTO;
 
 namespace BriveRa.Data
 {
@@ -24,14 +25,14 @@ namespace BriveRa.Data
     /// </summary>
     public class PrinetorCloudGeoreportService : IGeoreportService
     {
-        private static readonly string ServerBaseDomainProduction = "https://open311.citycloud.example";
+        private static string ServerBaseDomainProduction => ConfigManager.Instance.Config.PrinetorCloudBaseUrl;
         private readonly string _serverBaseUrl;
         private readonly string _apiKey;
         private readonly string _serverTenantUrl;
 
-        #region Static Members
+        #region Members
 
-        static readonly HttpClient Client = new HttpClient();
+        readonly HttpClient Client = new HttpClient();
 
         #endregion
 
@@ -44,9 +45,8 @@ namespace BriveRa.Data
             }
             _serverBaseUrl = $"{urlDomain}/{"{0}"}/georeport/v2/";
             _serverTenantUrl = string.Format(_serverBaseUrl, tenant);
-            // Client is static, so every instance shares it. HttpClient rejects a BaseAddress
-            // change once that client has sent its first request, so all relative paths below
-            // resolve against the tenant set here.
+            // Each instance has its own client, so all relative paths below resolve against the
+            // tenant set here.
             Client.BaseAddress = new Uri(_serverTenantUrl);
             _apiKey = ConfigManager.Instance.Config.PrinetorCloudApiKey;
         }

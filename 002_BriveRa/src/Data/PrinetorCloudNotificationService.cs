@@ -1,6 +1,5 @@
 using Ralvaza.Open311.Models.Notification;
 using BriveRa.Common.Models;
-using BriveRa.Common.Services;
 using BriveRa.Configuration;
 using BriveRa.Exceptions.Notifications;
 using BriveRa.Extensions;
@@ -18,6 +17,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using NullValueHandling = Flurl.NullValueHandling;
+using TenantType = Ralvaza.Open311.Models.TenantKindDTO;
 
 namespace BriveRa.Data
 {
@@ -30,7 +30,7 @@ namespace BriveRa.Data
         /// The server base URI
         /// {0} = Tenant
         /// </summary>
-        private const string ServerBaseUrlProduction = "https://open311.citycloud.example/{0}/open311/registrations";
+        private static string ServerBaseUrlProduction => ConfigManager.Instance.Config.PrinetorCloudBaseUrl + "/{0}/open311/registrations";
         /// <summary>
         /// The key is read once per instance from the config at construction time.
         /// </summary>

@@ -62,10 +62,10 @@ namespace BriveRa.Extensions
 				GroupIcon = service.group_icon,
 				Keywords = service.keywords,
 				Metadata = service.metadata,
-				Options = service.options,
+				Options = (Open311ServiceOption)service.options,
 				ServiceCode = service.service_code,
 				ServiceName = service.service_name,
-				Type = service.type
+				Type = (Open311ServiceType)service.type
 			};
 		}
 
@@ -98,17 +98,17 @@ namespace BriveRa.Extensions
 		{
 			switch (type)
 			{
-				case GeoreportAttributeType.STRING:
+				case GeoreportAttributeType.String:
 					return Models.Open311ServiceAttributeType.String;
-				case GeoreportAttributeType.NUMBER:
+				case GeoreportAttributeType.number:
 					return Models.Open311ServiceAttributeType.Number;
-				case GeoreportAttributeType.DATETIME:
+				case GeoreportAttributeType.datetime:
 					return Models.Open311ServiceAttributeType.Datetime;
-				case GeoreportAttributeType.TEXT:
+				case GeoreportAttributeType.text:
 					return Models.Open311ServiceAttributeType.Text;
-				case GeoreportAttributeType.SINGLEVALUELIST:
+				case GeoreportAttributeType.singlevaluelist:
 					return Models.Open311ServiceAttributeType.Singlevaluelist;
-				case GeoreportAttributeType.MULTIVALUELIST:
+				case GeoreportAttributeType.multivaluelist:
 					return Models.Open311ServiceAttributeType.Multivaluelist;
 				default:
 					// Any new GeoreportAttributeType member must be added here, or converting it
@@ -117,32 +117,32 @@ namespace BriveRa.Extensions
 			}
 		}
 
-        private static GeoreportRequestStatusDetailed? ToGeoreportRequestStatusDetailed(this GeoreportRequestStatusDetailedDTO statusDetailed)
+        private static GeoreportRequestStatusDetailedDTO ToGeoreportRequestStatusDetailedDTO(this GeoreportRequestStatusDetailed statusDetailed)
         {
             switch (statusDetailed)
             {
                 // Validée
-                case GeoreportRequestStatusDetailedDTO.Validated: return GeoreportRequestStatusDetailed.Validated;
+                case GeoreportRequestStatusDetailed.Validated: return GeoreportRequestStatusDetailedDTO.Validated;
                 // Travaux programmés
-                case GeoreportRequestStatusDetailedDTO.WorkInSchedule: return GeoreportRequestStatusDetailed.WorkInSchedule;
+                case GeoreportRequestStatusDetailed.WorkInSchedule: return GeoreportRequestStatusDetailedDTO.WorkInSchedule;
                 // Travaux en cours
-                case GeoreportRequestStatusDetailedDTO.WorkInProgress: return GeoreportRequestStatusDetailed.WorkInProgress;
+                case GeoreportRequestStatusDetailed.WorkInProgress: return GeoreportRequestStatusDetailedDTO.WorkInProgress;
                 // Erreur d'affectation
-                case GeoreportRequestStatusDetailedDTO.AffectationError: return GeoreportRequestStatusDetailed.AffectationError;
+                case GeoreportRequestStatusDetailed.AffectationError: return GeoreportRequestStatusDetailedDTO.AffectationError;
                 // Traitement en cours
-                case GeoreportRequestStatusDetailedDTO.ProcessValidationInProgress: return GeoreportRequestStatusDetailed.ProcessValidationInProgress;
+                case GeoreportRequestStatusDetailed.ProcessValidationInProgress: return GeoreportRequestStatusDetailedDTO.ProcessValidationInProgress;
                 // Hors périmètre
-                case GeoreportRequestStatusDetailedDTO.OutOfRange: return GeoreportRequestStatusDetailed.OutOfRange;
+                case GeoreportRequestStatusDetailed.OutOfRange: return GeoreportRequestStatusDetailedDTO.OutOfRange;
                 // Travaux réalisés
-                case GeoreportRequestStatusDetailedDTO.WorkPerformed: return GeoreportRequestStatusDetailed.WorkPerformed;
+                case GeoreportRequestStatusDetailed.WorkPerformed: return GeoreportRequestStatusDetailedDTO.WorkPerformed;
                 // Travaux réceptionnement
-                case GeoreportRequestStatusDetailedDTO.WorkReceipt: return GeoreportRequestStatusDetailed.WorkReceipt;
+                case GeoreportRequestStatusDetailed.WorkReceipt: return GeoreportRequestStatusDetailedDTO.WorkReceipt;
                 // Service fait constaté
-                case GeoreportRequestStatusDetailedDTO.ServiceDoneNoted: return GeoreportRequestStatusDetailed.ServiceDoneNoted;
+                case GeoreportRequestStatusDetailed.ServiceDoneNoted: return GeoreportRequestStatusDetailedDTO.ServiceDoneNoted;
                 // Rejetée
-                case GeoreportRequestStatusDetailedDTO.Rejected: return GeoreportRequestStatusDetailed.Rejected;
+                case GeoreportRequestStatusDetailed.REJECTED: return GeoreportRequestStatusDetailedDTO.Rejected;
                 // Refusée
-                case GeoreportRequestStatusDetailedDTO.Refused: return GeoreportRequestStatusDetailed.Refused;
+                case GeoreportRequestStatusDetailed.Refused: return GeoreportRequestStatusDetailedDTO.Refused;
                 // This throws on any unmapped value, including a default or new enum member.
                 default: throw new InvalidCastException("detailed_status");
             }
@@ -153,8 +153,8 @@ namespace BriveRa.Extensions
             switch (georeportRequestStatus)
             {
                 // The server's Open status maps to the app's Pending status.
-                case GeoreportRequestStatus.Open: return GeoreportRequestStatusDTO.Pending;
-                case GeoreportRequestStatus.Closed: return GeoreportRequestStatusDTO.Closed;
+                case GeoreportRequestStatus.open: return GeoreportRequestStatusDTO.Pending;
+                case GeoreportRequestStatus.closed: return GeoreportRequestStatusDTO.Closed;
             }
 
             throw new InvalidCastException($"Erreur lors du cast de la variable {nameof(georeportRequestStatus)} de type {typeof(GeoreportRequestStatus)} en {typeof(GeoreportRequestStatusDTO)}.");
@@ -222,8 +222,8 @@ namespace BriveRa.Extensions
                 // Nullable value attribution.
                 if (r.extended_attributes?.DetailedStatus != null)
                 {
-                    // Only the first detailed status is kept. An empty list gives default.
-                    geoReportRequest.DetailedStatus = r.extended_attributes.DetailedStatus.FirstOrDefault();
+                    // Only the first detailed status is kept.
+                    geoReportRequest.DetailedStatus = r.extended_attributes.DetailedStatus.FirstOrDefault().ToGeoreportRequestStatusDetailedDTO();
                 }
 
                 geoReportRequest.PhotosUrls.AddRange(r.extended_attributes.media_urls);

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Ralvaza.Open311.Models.Georeport;
 using BriveRa.Data;
 using BriveRa.Extensions;
-using BriveRa.Helpers;
 using BriveRa.Models;
 using BriveRa.Models.Orm;
 

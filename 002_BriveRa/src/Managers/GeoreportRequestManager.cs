@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using BriveRa.Data.Repository;
 using BriveRa.Exceptions;
 using BriveRa.Models.Orm;
-using BriveRa.ViewModels;
 using Ralvaza.Open311.Models.Georeport;
 
 namespace BriveRa.Managers

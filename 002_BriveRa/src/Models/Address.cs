@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Ralvaza.Open311.Serialization.Georeport;
 using Newtonsoft.Json;
 using BriveRa.Models.Geo;
 

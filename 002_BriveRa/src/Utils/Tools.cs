@@ -3,20 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using Ralvaza.Open311.Models.Georeport;
 using BriveRa.Common.Constants;
-using BriveRa.Common.Helpers.Sqlite;
 using BriveRa.Exceptions;
 using BriveRa.Common.Properties;
-using BriveRa.Common.Authentication;
 using BriveRa.Common.Authentication.Google;
 using Microsoft;
-using BriveRa.Common.Caching;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
-using BriveRa.Common.Services.Token;
 using BriveRa.Models;
 using BriveRa.Models.Drawing;
 using BriveRa.Models.Orm;
-using Ralvaza.Open311.Services;
 using Xamarin.Essentials;
 
 namespace BriveRa.Utils

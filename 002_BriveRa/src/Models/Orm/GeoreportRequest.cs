@@ -1,6 +1,4 @@
 using Ralvaza.Open311.Models.Georeport;
-using Ralvaza.Open311.Serialization.Georeport;
-using BriveRa.Common.Helpers.Sqlite;
 using SQLite;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,18 @@
+using BriveRa.Models.Orm;
+
+namespace BriveRa.Data.Repository
+{
+    /// <summary>
+    /// The local photos of the stored reports (table "Photos"). The last one built is Instance.
+    /// </summary>
+    public class PhotoRepository : Repository<Photo>
+    {
+        public static PhotoRepository Instance { get; private set; }
+
+        public PhotoRepository(ISqlite sqlite)
+            : base(sqlite)
+        {
+            Instance = this;
+        }
+    }
+}

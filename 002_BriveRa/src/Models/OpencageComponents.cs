@@ -1,0 +1,9 @@
+namespace BriveRa.Models
+{
+    /// <summary>
+    /// The address parts of an OpenCage result; nothing reads them yet.
+    /// </summary>
+    public class OpencageComponents
+    {
+    }
+}
