@@ -7,7 +7,6 @@ using AndroidX.Core.Content;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using BriveRa.Models;
-using BriveRa.Droid.Fragments.RequestDescription;
 using System;
 
 namespace BriveRa.Droid

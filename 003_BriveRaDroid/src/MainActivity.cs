@@ -15,7 +15,6 @@ using BriveRa.Droid.Fragments.MapFragment;
 using BriveRa.Droid.Managers;
 using BriveRa.Droid.Models;
 using BriveRa.Droid.Utils;
-using BriveRa.Droid.Utils.NavigationsDrawer;
 using BriveRa.Managers;
 using BriveRa.Models;
 using Google.Android.Material.BottomNavigation;

@@ -216,7 +216,7 @@ namespace BriveRa.Droid
             await RequestRepository.CreateTableAsync();
             PhotoRepository = new PhotoRepository(sqlite);
             await PhotoRepository.CreateTableAsync();
-            NotificationManager.Instance.Initialize(DeviceAndroidId, NotificationPlatform.Android);
+            NotificationManager.Instance.Initialize(DeviceAndroidId, NotificationPlatform.gcm);
             // Without Play Services no push registration is queued and notifications stay disabled
             // for the session.
             if (Tools.IsPlayServicesAvailable(this))

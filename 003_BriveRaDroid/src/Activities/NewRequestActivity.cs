@@ -9,7 +9,6 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using AndroidX.CoordinatorLayout.Widget;
-using Ralvaza.Open311.Helpers;
 using Ralvaza.Open311.Models.Georeport;
 using BriveRa.Authentication.Common;
 using BriveRa.Data.Repository;
@@ -19,7 +18,6 @@ using BriveRa.Droid.Controllers;
 using BriveRa.Droid.Managers;
 using BriveRa.Droid.Utils;
 using BriveRa.Exceptions;
-using BriveRa.Helpers;
 using BriveRa.Managers;
 using BriveRa.Models;
 using BriveRa.Models.Geo;
@@ -71,6 +69,7 @@ namespace BriveRa.Droid.Activities
         private CoordinatorLayout _coordinator;
         private Dictionary<string, View> _specificfieldViews;
         private Open311Service _service;
+        private ProgressDialog _progressDialog;
         private GeoreportRequestServicePost _request;
         private Dictionary<string, object> _attributes;
         private List<byte[]> _photos;
@@ -238,18 +237,19 @@ namespace BriveRa.Droid.Activities
                 {
                     // Continuations may run off the UI thread, so dialogs and toasts are posted
                     // back through RunOnUiThread.
-                    RunOnUiThread(() => ProgressDialog.Show(this, Resource.String.sending_request));
+                    RunOnUiThread(() => _progressDialog = ProgressDialog.Show(this, null, GetString(Resource.String.sending_request)));
 
-                    TenantGeoreportManager _geoReportManager = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant);
+                    GeoreportManager _geoReportManager = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant);
 
-                    _geoReportManager.CreateRequestAsync(_request).ContinueWith((Task<GeoreportResponseServicePostRequest> t) =>
+                    _geoReportManager.PostRequest(_request, _photos).ContinueWith((Task<GeoreportResponseServicePostRequest> t) =>
                     {
-                        RunOnUiThread(() => ProgressDialog.Hide());
+                        RunOnUiThread(() => _progressDialog.Dismiss());
 
                         if (t.Exception == null)
                         {
                             //save request
-                            Task<GeoreportRequest> saveData = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant).AddRequestAsync(t.Result);
+                            GeoreportRequest newRequest = BriveRa.Utils.Tools.ToGeoreportRequest(_request, t.Result, _service, _iconName);
+                            Task saveData = MainApplication.Current.RequestRepository.SaveItemAsync(newRequest, true);
 
                             // save request photos
                             Task<List<string>> savePhoto = SavePhotosToAppPhotoFolder(_photos);
@@ -270,16 +270,16 @@ namespace BriveRa.Droid.Activities
                                 else
                                 {
                                     List<string> paths = await savePhoto;
-                                    GeoreportRequest request = await saveData;
+                                    GeoreportRequest request = newRequest;
                                     string mapPath = await savePhotoMap;
 
                                     // Every photo, including the map snapshot, is linked to the
                                     // server's request id so it can be found later with the
                                     // request.
                                     IEnumerable<Photo> photos = paths.Select(s => new Photo() { Path = s, RequestId = t.Result.service_request_id });
-                                    await PhotoRepository.Instance.SaveItemsAsync(photos, true);
+                                    await MainApplication.Current.PhotoRepository.SaveItemsAsync(photos, true);
                                     Photo photoMap = new Photo() { Path = mapPath, RequestId = t.Result.service_request_id };
-                                    await PhotoRepository.Instance.SaveItemAsync(photoMap, true);
+                                    await MainApplication.Current.PhotoRepository.SaveItemAsync(photoMap, true);
 
                                     new NotificationService(this).SendNotificationSuccessOfRequest(request);
                                 }
@@ -298,7 +298,7 @@ namespace BriveRa.Droid.Activities
                 }
                 else if (r.Exception is AggregateException && r.Exception.InnerException != null)
                 {
-                    ProgressDialog.Hide();
+                    _progressDialog?.Dismiss();
 
                     Exception exception = r.Exception.InnerException;
                     Log.Error(exception, exception.Message);

@@ -64,7 +64,7 @@ namespace BriveRa.Droid.Controllers
             closeButton.Click += OnCloseButtonTouched;
 
             _activity = activity;
-            this._baseMenu = _activity.FindViewById(Resource.Id.bottom_navigation);
+            this._baseMenu = _activity.FindViewById(Resource.Id.navigation_bar);
             var organisationServiceId = TenantHelper.GetTenantId(_activity);
             _georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(organisationServiceId);
         }
@@ -83,7 +83,7 @@ namespace BriveRa.Droid.Controllers
             PopupClosed?.Invoke(this, new EventArgs());
         }
 
-        public void ReloadCategories(IList<Models.Open311Category> categories)
+        public void ReloadCategories(IList<BriveRa.Models.Open311Category> categories)
         {
             _adapter.SetCategories(categories);
         }
@@ -117,7 +117,7 @@ namespace BriveRa.Droid.Controllers
             {
                 // A service needing an account shows a snackbar with a sign-in action instead of
                 // being selected.
-                if (serviceSelected.Options.HasFlag(Models.Open311ServiceOption.RequiresAccount) && string.IsNullOrEmpty(account))
+                if (serviceSelected.Options.HasFlag(BriveRa.Models.Open311ServiceOption.RequiresAccount) && string.IsNullOrEmpty(account))
                 {
                     //Show SnackBar and proposés de se connecter
                     Snackbar snackbar = Snackbar.Make(this._baseMenu, Resource.String.require_account, Snackbar.LengthLong);
@@ -126,10 +126,10 @@ namespace BriveRa.Droid.Controllers
                     {
                         // Switches to the user information screen and updates the bottom
                         // navigation so the selected tab matches.
-                        _activity.SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_container, new UserInformationFragment()).Commit();
+                        _activity.SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, new UserInformationFragment()).Commit();
 
-                        var bottomNavigation = (BottomNavigationView)_activity.FindViewById(Resource.Id.bottom_navigation);
-                        bottomNavigation.SelectedItemId = Resource.Id.user_information_item;
+                        var bottomNavigation = (BottomNavigationView)_activity.FindViewById(Resource.Id.navigation_bar);
+                        bottomNavigation.SelectedItemId = Resource.Id.navigation_userinformationsfragment;
                     }
                     );
 

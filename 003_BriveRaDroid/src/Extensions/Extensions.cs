@@ -43,7 +43,7 @@ namespace BriveRa.Droid.Extensions
                     return resources.GetString(Resource.String.request_state_Duplicated);
                 case GeoreportRequestStatusDetailedDTO.ClosedNotactionable:
                     return resources.GetString(Resource.String.request_state_NotActionnable);
-                case GeoreportRequestStatusDetailedDTO.ClosedRejected:
+                case GeoreportRequestStatusDetailedDTO.Rejected:
                     return resources.GetString(Resource.String.request_state_Rejected);
                 case GeoreportRequestStatusDetailedDTO.ClosedResolved:
                     return resources.GetString(Resource.String.request_state_Resolved);
@@ -81,7 +81,7 @@ namespace BriveRa.Droid.Extensions
                 // state.
                 case GeoreportRequestStatusDetailedDTO.OpenInvestigationPending:
                 case GeoreportRequestStatusDetailedDTO.ClosedCompleted:
-                case GeoreportRequestStatusDetailedDTO.ClosedRejected:
+                case GeoreportRequestStatusDetailedDTO.Rejected:
                 case GeoreportRequestStatusDetailedDTO.ClosedResolved:
                 case GeoreportRequestStatusDetailedDTO.ClosedDuplicate:
                     return new Color(ContextCompat.GetColor(context, Resource.Color.statusCompleteColor));

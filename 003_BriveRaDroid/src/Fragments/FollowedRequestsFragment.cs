@@ -55,7 +55,7 @@ namespace BriveRa.Droid.Fragments
 			_tenant = TenantHelper.GetTenantId(Activity);
 			_georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant);
 
-			_baseMenu = Activity.FindViewById(Resource.Id.fragmentContentBase);
+			_baseMenu = Activity.FindViewById(Resource.Id.frame_container);
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -143,9 +143,9 @@ namespace BriveRa.Droid.Fragments
 		private void OnConnectButtonClicked(object sender, EventArgs e)
 		{
 			Activity.SupportFragmentManager.BeginTransaction()
-			.Replace(Resource.Id.frmContainer, new UserInformationFragment())
+			.Replace(Resource.Id.frame_container, new UserInformationFragment())
 			.Commit();
-			Activity.FindViewById<BottomNavigationView>(Resource.Id.mainTabLayout).SelectedItemId = Resource.Id.itemCompteUsager;
+			Activity.FindViewById<BottomNavigationView>(Resource.Id.navigation_bar).SelectedItemId = Resource.Id.navigation_userinformationsfragment;
 		}
 
 		public override void OnResume()

@@ -19,7 +19,7 @@ namespace BriveRa.Droid.Fragments
 		public override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
-			_baseMenu = Activity.FindViewById(Resource.Id.fragmentContentBase);
+			_baseMenu = Activity.FindViewById(Resource.Id.frame_container);
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
-using BriveRa.Common.Extentions;
 using BriveRa.Data.Repository;
 using BriveRa.Droid.Activities;
 using BriveRa.Droid.Adapters;
@@ -50,7 +49,7 @@ namespace BriveRa.Droid.Fragments
             _tenant = TenantHelper.GetTenantId(Activity);
             _georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant);
             _requestRepository = MainApplication.Current.RequestRepository;
-            _baseMenu = Activity.FindViewById(Resource.Id.baseMenu);
+            _baseMenu = Activity.FindViewById(Resource.Id.navigation_bar);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -201,17 +200,17 @@ namespace BriveRa.Droid.Fragments
             Activity.SupportFragmentManager
                 .BeginTransaction()
                 .Replace(
-                    Resource.Id.tabpanelContainer,
+                    Resource.Id.frame_container,
                     new UserInformationFragment()
                    )
                 .Commit();
 
             var bottomNavigation =
                 (BottomNavigationView)Activity
-                    .FindViewById(Resource.Id.bottomNavigation);
+                    .FindViewById(Resource.Id.navigation_bar);
 
             bottomNavigation.SelectedItemId =
-                Resource.Id.navigation_personal_Informations;
+                Resource.Id.navigation_userinformationsfragment;
         }
 
         public override void OnResume()

@@ -17,7 +17,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
-using Ralvaza.Open311.Services.Interface.Models;
 using BriveRa.Authentication.Common;
 using BriveRa.Authentication.Common.Enums;
 using BriveRa.Authentication.Facebook;
@@ -28,7 +27,6 @@ using BriveRa.Droid.Activities;
 using BriveRa.Droid.Adapters;
 using BriveRa.Droid.Controls;
 using BriveRa.Droid.Utils;
-using BriveRa.GoogleApisWrapper.Services;
 using BriveRa.Models.Validation;
 using Google.Android.Material.Snackbar;
 using Google.Android.Material.Tabs;
@@ -94,7 +92,7 @@ namespace BriveRa.Droid.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             _root = inflater.Inflate(Resource.Layout.user_information, container, false);
-            _baseMenu = Activity.FindViewById(Resource.Id.bottomNavigationView);
+            _baseMenu = Activity.FindViewById(Resource.Id.navigation_bar);
             _messageMainTextView = _root.FindViewById<TextView>(Resource.Id.messageMainTextView);
             _fieldFirstName = _root.FindViewById<InformationFieldView>(Resource.Id.fieldFirstName);
             _fieldLastName = _root.FindViewById<InformationFieldView>(Resource.Id.fieldLastName);

@@ -52,7 +52,7 @@ namespace BriveRa.Droid.Managers
 			}
 			// No match yields an empty address rather than null, so callers always get a response
 			// object.
-			return new ReverseGeocodingResponse(new Models.Address());
+			return new ReverseGeocodingResponse(new BriveRa.Models.Address());
 		}
 
 		public async Task<GeoSearchResult> SuggestAddresses(string input, GeoCoordinate southWestBound = null, GeoCoordinate northEastBound = null)
@@ -63,7 +63,7 @@ namespace BriveRa.Droid.Managers
 			return new GeoSearchResult(addresses.Select(a => ToAddress(a)).ToList());
 		}
 
-		private Models.Address ToAddress(Address address)
+		private BriveRa.Models.Address ToAddress(Address address)
 		{
 			if (address == null)
 			{
@@ -83,7 +83,7 @@ namespace BriveRa.Droid.Managers
 
 			// Type, Residential, State and Suburb are always left null because this mapping gives
 			// them no source.
-			return new Models.Address
+			return new BriveRa.Models.Address
 			{
 				Location = geoCoord,
 				Type = null,

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
+using BriveRa.Configuration;
 using BriveRa.Extensions;
 using BriveRa.Models.Geo;
 using NLog;
@@ -35,7 +36,7 @@ namespace BriveRa.Droid.Managers
 		/// <summary>
 		/// https://developers.google.com/maps/documentation/maps-static/intro#URL_Parameters
 		/// </summary>
-		private const string BaseUrl = "https://maps.googleapis.com/maps/api/staticmap";
+		private static string BaseUrl => ConfigManager.Instance.Config.GoogleApisBaseUrl + "/maps/api/staticmap";
 
 		/// <summary>
 		/// https://developers.google.com/maps/documentation/maps-static/intro#Zoomlevels

@@ -1,18 +1,551 @@
-// The stand-in device itself (no Android counterpart): where its data folder lies.
+// The stand-in device itself (no Android counterpart): its data folder and settings, the running
+// application and activity stack, the UI thread's queue, what the system shows (toasts, snackbars,
+// dialogs, notifications), outside intents waiting for a person, and the hooks the device runtime fills.
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("AndroidHost")]
+[assembly: InternalsVisibleTo("BriveRa.Tests")]
+
 namespace AndroidStandIn
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
+    using System.Net.Http;
+    using System.Threading.Tasks;
+    using System.Xml.Linq;
+    using Android.App;
+    using Android.Content;
+    using Android.Content.PM;
+    using Android.Content.Res;
+    using Android.Database;
+    using Android.Graphics.Drawables;
+    using Android.OS;
+    using Android.Util;
+    using Android.Views;
+    using Newtonsoft.Json.Linq;
+    using Fragment = AndroidX.Fragment.App.Fragment;
+    using Snackbar = Google.Android.Material.Snackbar.Snackbar;
+    using Toast = Android.Widget.Toast;
+    using Uri = Android.Net.Uri;
 
     public static class Device
     {
+        private static readonly object Gate = new object();
+        private static readonly Dictionary<string, SharedPreferences> Preferences = new Dictionary<string, SharedPreferences>();
+        private static readonly Dictionary<string, string> ContentFiles = new Dictionary<string, string>();
+        private static readonly List<KeyValuePair<Android.Gms.Location.LocationCallback, Looper>> LocationCallbacks = new List<KeyValuePair<Android.Gms.Location.LocationCallback, Looper>>();
+        private static readonly HttpClient Http = new HttpClient();
         private static string dataDirectory;
+        private static string appDirectory;
+        private static AppManifest manifest;
+
+        // ---- The device and its settings ----
 
         /// <summary>The device's data folder (preferences, files, secure storage); made on first use.</summary>
         public static string DataDirectory
         {
             get => Directory.CreateDirectory(dataDirectory ?? Path.Combine(Path.GetTempPath(), "brivera-device")).FullName;
             set => dataDirectory = value;
+        }
+
+        /// <summary>Where the app's Resources/, Assets/ and Properties/AndroidManifest.xml lie (the app's output folder by default).</summary>
+        public static string AppDirectory
+        {
+            get => appDirectory ?? AppContext.BaseDirectory;
+            set
+            {
+                appDirectory = value;
+                manifest = null;
+            }
+        }
+
+        /// <summary>Where the device's Google services (Places, the Geocoder) send their web requests.</summary>
+        public static string GoogleApisUrl { get; set; } = "http://127.0.0.1:5311";
+        public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.R;
+        public static DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
+        public static bool PlayServicesAvailable { get; set; } = true;
+        public static bool GeocoderPresent { get; set; } = true;
+        public static bool LocationEnabled { get; set; } = true;
+
+        /// <summary>The device's id (Settings.Secure.AndroidId): made once per data folder.</summary>
+        public static string AndroidId => KeptValue("android_id", () => Guid.NewGuid().ToString("N").Substring(0, 16));
+
+        /// <summary>The FCM registration token: made once per data folder until deleted.</summary>
+        public static string FcmToken => KeptValue("fcm_token", () => "standin-fcm-" + Guid.NewGuid().ToString("N"));
+        public static string PackageName => Manifest.PackageName;
+        internal static AppManifest Manifest => manifest ?? (manifest = new AppManifest(Path.Combine(AppDirectory, "Properties", "AndroidManifest.xml")));
+        internal static Resources Resources { get; } = new Resources();
+        internal static AssetManager Assets { get; } = new AssetManager();
+        internal static ContentResolver ContentResolver { get; } = new ContentResolver();
+        internal static PackageManager PackageManager { get; } = new PackageManager();
+        internal static IWindowManager WindowManager { get; } = new Android.Views.WindowManager();
+        private static Android.Views.InputMethods.InputMethodManager InputMethodManager { get; } = new Android.Views.InputMethods.InputMethodManager();
+        private static Android.App.NotificationManager NotificationManager { get; } = new Android.App.NotificationManager();
+        private static Android.Locations.LocationManager LocationManager { get; } = new Android.Locations.LocationManager();
+
+        // ---- The running app ----
+
+        /// <summary>The app's Application (set when it is constructed).</summary>
+        public static Application Application { get; set; }
+
+        /// <summary>The activity stack, bottom first; the last one is in front.</summary>
+        public static List<Activity> Activities { get; } = new List<Activity>();
+        public static Activity CurrentActivity => Activities.LastOrDefault();
+
+        /// <summary>Every StartActivity / StartActivityForResult call, in order.</summary>
+        public static List<Launch> Launches { get; } = new List<Launch>();
+
+        /// <summary>Intents no activity of the app answers (browser, camera, gallery, settings, sign-in page), waiting for a person.</summary>
+        public static List<Launch> PendingOutside { get; } = new List<Launch>();
+
+        /// <summary>Permission requests waiting for the system dialog's answer.</summary>
+        public static List<Launch> PermissionRequests { get; } = new List<Launch>();
+
+        // ---- What the screen shows ----
+
+        public static List<Toast> Toasts { get; } = new List<Toast>();
+        public static List<Snackbar> Snackbars { get; } = new List<Snackbar>();
+
+        /// <summary>The snackbar shown now (a new one replaces it).</summary>
+        public static Snackbar Snackbar { get; private set; }
+
+        /// <summary>The dialogs shown now, the top one last.</summary>
+        public static List<Dialog> Dialogs { get; } = new List<Dialog>();
+
+        /// <summary>The notifications in the shade, by id.</summary>
+        public static Dictionary<int, Notification> Notifications { get; } = new Dictionary<int, Notification>();
+        public static List<string> Logcat { get; } = new List<string>();
+
+        // ---- The UI thread ----
+
+        public static Looper MainLooper { get; } = new Looper();
+        public static bool IsUiThread => MainLooper.IsCurrentThread;
+        public static void Post(Action action) => new Handler(MainLooper).Post(action);
+
+        public static void RunOnUiThread(Action action)
+        {
+            if (IsUiThread)
+            {
+                action();
+            }
+            else
+            {
+                Post(action);
+            }
+        }
+
+        /// <summary>Makes the calling thread the UI thread (on first call) and runs the messages that are due; returns how many ran.</summary>
+        public static int RunPending()
+        {
+            if (MainLooper.ThreadId == null)
+            {
+                MainLooper.Bind();
+            }
+
+            var count = 0;
+            while (MainLooper.RunOne())
+            {
+                count++;
+            }
+
+            return count;
+        }
+
+        /// <summary>Waits until a UI message may be due, at most <paramref name="timeoutMillis"/>.</summary>
+        public static void WaitForWork(int timeoutMillis) => MainLooper.WaitForWork(timeoutMillis);
+
+        // ---- Hooks the device runtime fills in ----
+
+        /// <summary>Starts the activity the intent names, or holds an outside intent as pending. (Runtime: create the activity and run its lifecycle.)</summary>
+        public static void StartActivity(Context from, Intent intent, int requestCode, Fragment resultTarget)
+        {
+            var launch = new Launch(from, intent, requestCode, resultTarget);
+            lock (Gate)
+            {
+                Launches.Add(launch);
+                if (intent.Component == null)
+                {
+                    PendingOutside.Add(launch);
+                }
+            }
+        }
+
+        /// <summary>Finishes an activity. (Runtime: pause, stop, destroy it, deliver its result, resume the one below.)</summary>
+        public static void Finish(Activity activity)
+        {
+            activity.IsFinishing = true;
+            lock (Gate)
+            {
+                Activities.Remove(activity);
+            }
+        }
+
+        /// <summary>Asks for permissions. (Runtime: the system dialog, then OnRequestPermissionsResult.)</summary>
+        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode, Fragment resultTarget)
+        {
+            lock (Gate)
+            {
+                PermissionRequests.Add(new Launch(activity, null, requestCode, resultTarget) { Permissions = permissions });
+            }
+        }
+
+        /// <summary>Runs a fragment transaction. (Runtime: the fragments' lifecycles and their views in the containers.)</summary>
+        public static int Commit(AndroidX.Fragment.App.FragmentTransaction transaction)
+        {
+            foreach (var op in transaction.Replacements)
+            {
+                foreach (var old in transaction.Manager.Fragments.Where(f => f.Id == op.Item1 && f != op.Item2))
+                {
+                    transaction.Manager.Removed(old);
+                }
+
+                if (!transaction.Manager.Fragments.Contains(op.Item2))
+                {
+                    transaction.Manager.Added(op.Item2, op.Item1, op.Item3);
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>Builds a view tree from Resources/layout. (Runtime.)</summary>
+        public static View Inflate(Context context, int layoutId, ViewGroup root, bool attachToRoot) =>
+            throw new NotImplementedException("Layout inflation is done by the device runtime.");
+
+        /// <summary>A string resource's value from Resources/values. (Runtime.)</summary>
+        public static string GetString(int id) => throw new NotImplementedException("Resource values are read by the device runtime.");
+
+        /// <summary>A string-array resource's items. (Runtime.)</summary>
+        public static string[] GetStringArray(int id) => throw new NotImplementedException("Resource values are read by the device runtime.");
+
+        /// <summary>A colour resource's ARGB value. (Runtime.)</summary>
+        public static int GetColor(int id) => throw new NotImplementedException("Resource values are read by the device runtime.");
+
+        /// <summary>A drawable resource. (Runtime.)</summary>
+        public static Drawable GetDrawable(int id) => throw new NotImplementedException("Drawables are read by the device runtime.");
+
+        /// <summary>A drawable resource's file. (Runtime.)</summary>
+        public static Stream OpenDrawable(int id) => throw new NotImplementedException("Drawables are read by the device runtime.");
+
+        /// <summary>The values a view's layout attributes give the asked styleable attributes. (Runtime maps ids to names.)</summary>
+        public static TypedArray ObtainStyledAttributes(Context context, IAttributeSet set, int[] attrs) =>
+            set == null || set.AttributeCount == 0 ? new TypedArray(new string[attrs.Length]) : throw new NotImplementedException("Styled attributes are read by the device runtime.");
+
+        // ---- System services and storage ----
+
+        public static Java.Lang.Object GetSystemService(Context context, string name)
+        {
+            switch (name)
+            {
+                case Context.InputMethodService: return InputMethodManager;
+                case Context.LayoutInflaterService: return new LayoutInflater(context);
+                case Context.LocationService: return LocationManager;
+                case Context.NotificationService: return NotificationManager;
+                default: return null;
+            }
+        }
+
+        internal static ISharedPreferences GetSharedPreferences(string name)
+        {
+            lock (Preferences)
+            {
+                if (!Preferences.TryGetValue(name, out var preferences))
+                {
+                    var file = string.Concat(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+                    preferences = Preferences[name] = new SharedPreferences(Path.Combine(DataDirectory, "shared_prefs", file + ".json"));
+                }
+
+                return preferences;
+            }
+        }
+
+        public static Stream OpenAsset(string fileName)
+        {
+            var path = Path.Combine(AppDirectory, "Assets", fileName);
+            return File.Exists(path) ? File.OpenRead(path) : throw new Java.Lang.Exception(fileName);
+        }
+
+        /// <summary>Registers a file under a content URI (as a FileProvider or the gallery gives one).</summary>
+        public static Uri ContentUriForFile(string authority, string path)
+        {
+            var uri = "content://" + authority + "/files/" + System.Uri.EscapeDataString(Path.GetFileName(path));
+            lock (ContentFiles)
+            {
+                ContentFiles[uri] = path;
+            }
+
+            return Uri.Parse(uri);
+        }
+
+        internal static Stream OpenInputStream(Uri uri)
+        {
+            var path = FilePath(uri);
+            return path != null && File.Exists(path) ? File.OpenRead(path) : throw new FileNotFoundException("No content provider: " + uri, uri.ToString());
+        }
+
+        internal static ICursor Query(Uri uri, string[] projection)
+        {
+            string path;
+            lock (ContentFiles)
+            {
+                ContentFiles.TryGetValue(uri.ToString(), out path);
+            }
+
+            if (uri.Scheme != "content" || path == null)
+            {
+                return null;
+            }
+
+            var columns = projection ?? new[] { "_data", "orientation" };
+            var cursor = new MatrixCursor(columns);
+            cursor.AddRow(columns.Select(c => c == "_data" ? (object)path : c == "_display_name" ? Path.GetFileName(path) : 0).ToArray());
+            return cursor;
+        }
+
+        public static Permission CheckPermission(string permission) =>
+            GrantedPermissions().Contains(permission) ? Permission.Granted : Permission.Denied;
+
+        public static void SetPermission(string permission, bool granted)
+        {
+            var all = GrantedPermissions();
+            if (granted)
+            {
+                all.Add(permission);
+            }
+            else
+            {
+                all.Remove(permission);
+            }
+
+            File.WriteAllLines(Path.Combine(DataDirectory, "permissions.txt"), all);
+        }
+
+        // ---- Services the device offers ----
+
+        /// <summary>Runs a JobIntentService's work on a worker thread.</summary>
+        public static void EnqueueWork(Context context, Type serviceType, int jobId, Intent work) => Task.Run(() =>
+        {
+            try
+            {
+                var service = (AndroidX.Core.App.JobIntentService)Activator.CreateInstance(serviceType);
+                service.OnCreate();
+                service.PerformWork(work);
+            }
+            catch (Exception e)
+            {
+                Log("E", "JobIntentService", e.ToString());
+            }
+        });
+
+        /// <summary>The device's location (null until the host sets one).</summary>
+        public static Android.Locations.Location Location { get; private set; }
+
+        /// <summary>Moves the device: the location providers and the registered callbacks get the new fix.</summary>
+        public static void SetLocation(double latitude, double longitude)
+        {
+            Location = new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider) { Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+            lock (LocationCallbacks)
+            {
+                LocationCallbacks.ToList().ForEach(c => DeliverLocation(c.Key, c.Value));
+            }
+        }
+
+        internal static void RequestLocationUpdates(Android.Gms.Location.LocationCallback callback, Looper looper)
+        {
+            lock (LocationCallbacks)
+            {
+                LocationCallbacks.Add(new KeyValuePair<Android.Gms.Location.LocationCallback, Looper>(callback, looper));
+            }
+
+            DeliverLocation(callback, looper);
+        }
+
+        internal static void RemoveLocationUpdates(Android.Gms.Location.LocationCallback callback)
+        {
+            lock (LocationCallbacks)
+            {
+                LocationCallbacks.RemoveAll(c => c.Key == callback);
+            }
+        }
+
+        internal static void DeleteFcmToken() => File.Delete(Path.Combine(DataDirectory, "fcm_token"));
+
+        /// <summary>GETs a Google web-API route from <see cref="GoogleApisUrl"/> and parses its JSON.</summary>
+        internal static JObject GetGoogleApi(string path, IDictionary<string, string> query)
+        {
+            var url = GoogleApisUrl.TrimEnd('/') + path + "?" + string.Join("&", query.Where(q => q.Value != null).Select(q => q.Key + "=" + System.Uri.EscapeDataString(q.Value)));
+            using (var response = Http.GetAsync(url).GetAwaiter().GetResult())
+            {
+                var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                return response.IsSuccessStatusCode ? JObject.Parse(body) : throw new Java.Lang.Exception($"{(int)response.StatusCode} from {path}: {body}");
+            }
+        }
+
+        // ---- The screen's logs ----
+
+        public static int Log(string level, string tag, string message)
+        {
+            lock (Logcat)
+            {
+                Logcat.Add($"{level}/{tag}: {message}");
+                if (Logcat.Count > 2000)
+                {
+                    Logcat.RemoveRange(0, 1000);
+                }
+            }
+
+            return 0;
+        }
+
+        internal static void ShowToast(Toast toast)
+        {
+            lock (Gate)
+            {
+                Toasts.Add(toast);
+            }
+        }
+
+        internal static void ShowSnackbar(Snackbar snackbar)
+        {
+            lock (Gate)
+            {
+                Snackbars.Add(snackbar);
+                Snackbar = snackbar;
+            }
+        }
+
+        internal static void DismissSnackbar(Snackbar snackbar)
+        {
+            lock (Gate)
+            {
+                if (Snackbar == snackbar)
+                {
+                    Snackbar = null;
+                }
+            }
+        }
+
+        internal static void ShowDialog(Dialog dialog)
+        {
+            lock (Gate)
+            {
+                Dialogs.Add(dialog);
+            }
+        }
+
+        internal static void DismissDialog(Dialog dialog)
+        {
+            lock (Gate)
+            {
+                Dialogs.Remove(dialog);
+            }
+        }
+
+        internal static void Notify(int id, Notification notification)
+        {
+            lock (Gate)
+            {
+                Notifications[id] = notification;
+            }
+        }
+
+        internal static void CancelNotification(int id)
+        {
+            lock (Gate)
+            {
+                Notifications.Remove(id);
+            }
+        }
+
+        private static void DeliverLocation(Android.Gms.Location.LocationCallback callback, Looper looper)
+        {
+            var location = Location;
+            if (location != null)
+            {
+                new Handler(looper ?? MainLooper).Post(() => callback.OnLocationResult(new Android.Gms.Location.LocationResult(new List<Android.Locations.Location> { location })));
+            }
+        }
+
+        /// <summary>The file a file: or registered content: URI stands for (null when none).</summary>
+        internal static string FilePath(Uri uri)
+        {
+            if (uri.Scheme == null || uri.Scheme == "file")
+            {
+                return uri.Path;
+            }
+
+            lock (ContentFiles)
+            {
+                return ContentFiles.TryGetValue(uri.ToString(), out var path) ? path : null;
+            }
+        }
+
+        private static HashSet<string> GrantedPermissions()
+        {
+            var path = Path.Combine(DataDirectory, "permissions.txt");
+            return new HashSet<string>(File.Exists(path) ? File.ReadAllLines(path) : new string[0]);
+        }
+
+        private static string KeptValue(string name, Func<string> make)
+        {
+            lock (Gate)
+            {
+                var path = Path.Combine(DataDirectory, name);
+                if (!File.Exists(path))
+                {
+                    File.WriteAllText(path, make());
+                }
+
+                return File.ReadAllText(path).Trim();
+            }
+        }
+
+        /// <summary>One StartActivity(ForResult) or RequestPermissions call: who asked, what, and where the answer goes.</summary>
+        public sealed class Launch
+        {
+            internal Launch(Context from, Intent intent, int requestCode, Fragment resultTarget)
+            {
+                From = from;
+                Intent = intent;
+                RequestCode = requestCode;
+                ResultTarget = resultTarget;
+            }
+
+            public Context From { get; }
+
+            public Intent Intent { get; }
+
+            /// <summary>-1 when no result is asked.</summary>
+            public int RequestCode { get; }
+
+            /// <summary>The fragment that asked (its OnActivityResult / OnRequestPermissionsResult gets the answer), else null.</summary>
+            public Fragment ResultTarget { get; }
+
+            public string[] Permissions { get; internal set; }
+        }
+
+        /// <summary>What Properties/AndroidManifest.xml says: package, version and the application's meta-data.</summary>
+        internal sealed class AppManifest
+        {
+            private static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+            private readonly XElement root;
+            public AppManifest(string path) => root = File.Exists(path) ? XDocument.Load(path).Root : new XElement("manifest");
+            public string PackageName => (string)root.Attribute("package") ?? "android.standin";
+            public string VersionName => (string)root.Attribute(AndroidNs + "versionName") ?? "1.0";
+            public long VersionCode => long.TryParse((string)root.Attribute(AndroidNs + "versionCode"), out var code) ? code : 1;
+
+            public Bundle MetaData()
+            {
+                var bundle = new Bundle();
+                foreach (var item in root.Element("application")?.Elements("meta-data") ?? Enumerable.Empty<XElement>())
+                {
+                    bundle.PutString((string)item.Attribute(AndroidNs + "name"), (string)item.Attribute(AndroidNs + "value"));
+                }
+
+                return bundle;
+            }
         }
     }
 }

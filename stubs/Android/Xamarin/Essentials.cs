@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials' SecureStorage (its served build throws off-device): the values are
-// kept in a JSON file in the stand-in device's data folder.
+// Stand-in for Xamarin.Essentials' Platform and SecureStorage (its served build throws off-device): the
+// secure values are kept in a JSON file in the stand-in device's data folder.
 namespace Xamarin.Essentials
 {
     using System.Collections.Generic;
@@ -10,7 +10,6 @@ namespace Xamarin.Essentials
     public static class SecureStorage
     {
         private static readonly object Gate = new object();
-
         private static string FilePath => Path.Combine(AndroidStandIn.Device.DataDirectory, "secure_storage.json");
 
         public static Task<string> GetAsync(string key)
@@ -48,5 +47,12 @@ namespace Xamarin.Essentials
             File.Exists(FilePath)
                 ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath))
                 : new Dictionary<string, string>();
+    }
+
+    public static class Platform
+    {
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
+        {
+        }
     }
 }

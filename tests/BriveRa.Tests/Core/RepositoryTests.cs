@@ -67,14 +67,13 @@ namespace BriveRa.Tests.Core
         }
 
         [Fact]
-        public async Task PhotoRepository_IsTheInstanceAndFindsPhotosOfARequest()
+        public async Task PhotoRepository_FindsPhotosOfARequest()
         {
             var repository = new PhotoRepository(_sqlite);
-            Assert.Same(repository, PhotoRepository.Instance);
             await repository.CreateTableAsync();
 
-            await PhotoRepository.Instance.SaveItemsAsync(new[] { new Photo { Path = "/a.jpg", RequestId = "1", Order = 1 }, new Photo { Path = "/b.jpg", RequestId = "2" } }, true);
-            await PhotoRepository.Instance.SaveItemAsync(new Photo { Path = "/map.jpg", RequestId = "1" }, true);
+            await repository.SaveItemsAsync(new[] { new Photo { Path = "/a.jpg", RequestId = "1", Order = 1 }, new Photo { Path = "/b.jpg", RequestId = "2" } }, true);
+            await repository.SaveItemAsync(new Photo { Path = "/map.jpg", RequestId = "1" }, true);
 
             var photos = await repository.FindByAsync(p => p.RequestId == "1");
             Assert.Equal(new[] { "/map.jpg", "/a.jpg" }, photos.OrderBy(p => p.Order).Select(p => p.Path));

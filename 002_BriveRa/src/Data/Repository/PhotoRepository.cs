@@ -7,12 +7,9 @@ namespace BriveRa.Data.Repository
     /// </summary>
     public class PhotoRepository : Repository<Photo>
     {
-        public static PhotoRepository Instance { get; private set; }
-
         public PhotoRepository(ISqlite sqlite)
             : base(sqlite)
         {
-            Instance = this;
         }
     }
 }

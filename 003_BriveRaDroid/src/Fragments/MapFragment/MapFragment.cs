@@ -39,9 +39,9 @@ using BriveRa.Managers;
 using BriveRa.Models;
 using BriveRa.Models.Geo;
 using BriveRa.Models.Orm;
-using BriveRa.Services;
 using BriveRa.Utils;
 using BriveRa.Droid.Utils;
+using Tools = BriveRa.Droid.Utils.Tools;
 using BriveRa.Configuration;
 using Java.Util;
 using AndroidX.CoordinatorLayout.Widget;
@@ -1048,7 +1048,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
             _mapMarkers = new List<RequestMarker>();
             _iconsCache = new Dictionary<string, Bitmap>();
             
-            _baseMenu = Activity.FindViewById(Resource.Id.base_menu);
+            _baseMenu = Activity.FindViewById(Resource.Id.navigation_bar);
             _requestsDownloader = new RequestsDownloader(_georeportManager);
             _requestsDownloader.RequestsDownloaded += OnRequestDownloadSucceeded;
             _requestsDownloader.RequestsDownloadFailed += OnRequestDownloadFailed;
@@ -1153,10 +1153,10 @@ namespace BriveRa.Droid.Fragments.MapFragment
             {
                 MainApplication.Current.OpenMyInformation = false;
                 Activity.SupportFragmentManager.BeginTransaction()
-                    .Replace(Resource.Id.frame, new UserInformationFragment())
+                    .Replace(Resource.Id.frame_container, new UserInformationFragment())
                     .Commit();
-                var bottomNavBar = (BottomNavigationView)Activity.FindViewById(Resource.Id.bottomNav);
-                bottomNavBar.SelectedItemId = Resource.Id.bottomnav_profile;
+                var bottomNavBar = (BottomNavigationView)Activity.FindViewById(Resource.Id.navigation_bar);
+                bottomNavBar.SelectedItemId = Resource.Id.navigation_userinformationsfragment;
             }
         }
 
