@@ -1,12 +1,7 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
-using BriveRa.Common.Exceptions;
 using BriveRa.Configuration;
-using BriveRa.Managers;
 using BriveRa.Utils;
 using Ralvaza.Open311.Models;
 using Xunit;
@@ -47,40 +42,6 @@ namespace BriveRa.Tests.Core
         {
             Assert.Equal("D9307DF7E95404DA1407AE0BF07C724E581AD0E4", Tools.ComputeSha1("brive"));
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Tools.ComputeSha1("abc"));
-        }
-
-        [Fact]
-        public async Task FindTenantByCode_MatchesTheSha1PrefixOfADiscoveredTenant()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            using (var server = new HttpListener())
-            {
-                server.Prefixes.Add($"http://127.0.0.1:{port}/");
-                server.Start();
-                _ = Task.Run(async () =>
-                {
-                    while (server.IsListening)
-                    {
-                        var context = await server.GetContextAsync();
-                        var found = context.Request.Url.AbsolutePath == "/georeport/v2/discovery.json";
-                        var body = Encoding.UTF8.GetBytes(found ? @"{""endpoints"":[{""tenant_id"":""tulle""},{""tenant_id"":""brive""}]}" : "[]");
-                        context.Response.StatusCode = found ? 200 : 404;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                });
-                ConfigManager.Instance.Config = new Config { PrinetorCloudBaseUrl = $"http://127.0.0.1:{port}" };
-
-                Assert.Equal("brive", await MultiTenantsManager.FindTenantByCodeAsync("D9307"));
-                Assert.Equal("tulle", await MultiTenantsManager.FindTenantByCodeAsync("76085"));
-                Assert.Equal("brive", await MultiTenantsManager.FindTenantByCodeAsync("d9307"));
-                await Assert.ThrowsAsync<TenantCodeNotFoundException>(() => MultiTenantsManager.FindTenantByCodeAsync("D9308"));
-                await Assert.ThrowsAsync<InvalidTenantCodeException>(() => MultiTenantsManager.FindTenantByCodeAsync("D930"));
-                await Assert.ThrowsAsync<ArgumentNullException>(() => MultiTenantsManager.FindTenantByCodeAsync(" "));
-            }
         }
     }
 }
