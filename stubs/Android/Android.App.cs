@@ -53,6 +53,12 @@ namespace Android.App
 
         internal Intent ResultData { get; private set; }
 
+        /// <summary>Where the runtime has brought it: 0 new, 1 created, 2 stopped, 3 started (paused), 4 resumed, -1 destroyed.</summary>
+        internal int State { get; set; }
+
+        /// <summary>The StartActivity call that made it (where its result goes).</summary>
+        internal Device.Launch Launch { get; set; }
+
         public void SetTitle(int titleId) => Title = GetString(titleId);
         public virtual void SetContentView(int layoutResID) => SetContentView(Device.Inflate(this, layoutResID, null, false));
 
@@ -227,6 +233,9 @@ namespace Android.App
 
         internal bool CanceledOnTouchOutside { get; set; }
 
+        /// <summary>What canceling (Back) does besides dismissing.</summary>
+        internal Action CancelAction { get; set; }
+
         internal SortedDictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> Buttons { get; } =
             new SortedDictionary<int, KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
 
@@ -245,7 +254,11 @@ namespace Android.App
         }
 
         public void Hide() => Dismiss();
-        public void Cancel() => Dismiss();
+        public void Cancel()
+        {
+            CancelAction?.Invoke();
+            Dismiss();
+        }
 
         public void Dismiss()
         {

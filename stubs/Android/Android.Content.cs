@@ -422,7 +422,7 @@ namespace Android.Content.Res
         public static Resources System => Device.Resources;
         public virtual DisplayMetrics DisplayMetrics => Device.DisplayMetrics;
         public virtual string GetString(int id) => Device.GetString(id);
-        public virtual string GetString(int id, params Java.Lang.Object[] formatArgs) => string.Format(GetString(id), formatArgs);
+        public virtual string GetString(int id, params Java.Lang.Object[] formatArgs) => Device.FormatJava(GetString(id), formatArgs);
         public virtual string[] GetStringArray(int id) => Device.GetStringArray(id);
         public virtual int GetColor(int id) => Device.GetColor(id);
     }

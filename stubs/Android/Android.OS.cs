@@ -138,6 +138,14 @@ namespace Android.OS
 
         internal bool IsCurrentThread => ThreadId == null || ThreadId == System.Threading.Thread.CurrentThread.ManagedThreadId;
 
+        internal void Clear()
+        {
+            lock (queue)
+            {
+                queue.Clear();
+            }
+        }
+
         internal void Bind()
         {
             current = this;

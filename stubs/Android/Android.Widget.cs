@@ -232,6 +232,20 @@ namespace Android.Widget
         }
     }
 
+    public class ScrollView : FrameLayout
+    {
+        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public class GridLayout : ViewGroup
+    {
+        public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context)
@@ -923,7 +937,7 @@ namespace Android.Widget
 
         private void OnDataSetChanged()
         {
-            if (adapter != null && adapter.Count > 0 && EnoughToFilter())
+            if (adapter != null && adapter.Count > 0 && EnoughToFilter() && IsFocused)
             {
                 ShowDropDown();
             }

@@ -19,6 +19,37 @@ namespace AndroidX.Fragment.App
     {
         private FragmentManager supportFragmentManager;
         public FragmentManager SupportFragmentManager => supportFragmentManager ?? (supportFragmentManager = new FragmentManager(this, null));
+
+        // The fragments follow the activity from inside its lifecycle methods, as AndroidX's FragmentActivity does.
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            Device.DispatchFragments(this);
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            Device.DispatchFragments(this);
+        }
+
+        protected override void OnPause()
+        {
+            Device.DispatchFragments(this);
+            base.OnPause();
+        }
+
+        protected override void OnStop()
+        {
+            Device.DispatchFragments(this);
+            base.OnStop();
+        }
+
+        protected override void OnDestroy()
+        {
+            Device.DispatchFragments(this);
+            base.OnDestroy();
+        }
     }
 
     public class Fragment : Java.Lang.Object
@@ -47,6 +78,11 @@ namespace AndroidX.Fragment.App
 
         /// <summary>The manager this fragment was added through (null before it is added).</summary>
         internal FragmentManager Manager { get; set; }
+
+        /// <summary>Where the runtime has brought it: 0 detached, 1 created, 2 view created, 3 started, 4 resumed.</summary>
+        internal int State { get; set; }
+
+        internal FragmentManager ChildManagerIfAny => childFragmentManager;
 
         public string GetString(int resId) => Resources.GetString(resId);
         public void StartActivity(Intent intent) => Device.StartActivity(RequireActivity(), intent, -1, null);
@@ -140,6 +176,9 @@ namespace AndroidX.Fragment.App
         internal Fragment ParentFragment { get; }
 
         public IList<Fragment> Fragments => fragments.ToList();
+
+        /// <summary>Committed transactions not yet run.</summary>
+        internal List<FragmentTransaction> Pending { get; } = new List<FragmentTransaction>();
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentByTag(string tag) => fragments.LastOrDefault(f => f.Tag == tag);
         public Fragment FindFragmentById(int id) => fragments.LastOrDefault(f => f.Id == id);
@@ -617,6 +656,15 @@ namespace AndroidX.LocalBroadcastManager.Content
         private readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
         private readonly Context appContext;
         private LocalBroadcastManager(Context appContext) => this.appContext = appContext;
+
+        /// <summary>Forgets the registered receivers (a new run of the app).</summary>
+        internal static void Reset()
+        {
+            lock (typeof(LocalBroadcastManager))
+            {
+                instance = null;
+            }
+        }
 
         public static LocalBroadcastManager GetInstance(Context context)
         {

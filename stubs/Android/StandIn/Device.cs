@@ -1,6 +1,6 @@
 // The stand-in device itself (no Android counterpart): its data folder and settings, the running
 // application and activity stack, the UI thread's queue, what the system shows (toasts, snackbars,
-// dialogs, notifications), outside intents waiting for a person, and the hooks the device runtime fills.
+// dialogs, notifications), outside intents waiting for a person; the runtime itself is in Runtime.cs and Inflater.cs.
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("AndroidHost")]
@@ -13,14 +13,12 @@ namespace AndroidStandIn
     using System.IO;
     using System.Linq;
     using System.Net.Http;
-    using System.Threading.Tasks;
     using System.Xml.Linq;
     using Android.App;
     using Android.Content;
     using Android.Content.PM;
     using Android.Content.Res;
     using Android.Database;
-    using Android.Graphics.Drawables;
     using Android.OS;
     using Android.Util;
     using Android.Views;
@@ -30,7 +28,7 @@ namespace AndroidStandIn
     using Toast = Android.Widget.Toast;
     using Uri = Android.Net.Uri;
 
-    public static class Device
+    public static partial class Device
     {
         private static readonly object Gate = new object();
         private static readonly Dictionary<string, SharedPreferences> Preferences = new Dictionary<string, SharedPreferences>();
@@ -141,12 +139,24 @@ namespace AndroidStandIn
         {
             if (MainLooper.ThreadId == null)
             {
-                MainLooper.Bind();
+                BindUiThread();
             }
 
             var count = 0;
-            while (MainLooper.RunOne())
+            while (true)
             {
+                try
+                {
+                    if (!MainLooper.RunOne())
+                    {
+                        break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Crash(e);
+                }
+
                 count++;
             }
 
@@ -156,82 +166,38 @@ namespace AndroidStandIn
         /// <summary>Waits until a UI message may be due, at most <paramref name="timeoutMillis"/>.</summary>
         public static void WaitForWork(int timeoutMillis) => MainLooper.WaitForWork(timeoutMillis);
 
-        // ---- Hooks the device runtime fills in ----
+        // ---- What the app asks of the system (carried out by the runtime, Runtime.cs / Inflater.cs) ----
 
-        /// <summary>Starts the activity the intent names, or holds an outside intent as pending. (Runtime: create the activity and run its lifecycle.)</summary>
+        /// <summary>Starts the activity the intent names or answers, or holds an outside intent as pending; runs from the UI queue.</summary>
         public static void StartActivity(Context from, Intent intent, int requestCode, Fragment resultTarget)
         {
             var launch = new Launch(from, intent, requestCode, resultTarget);
             lock (Gate)
             {
                 Launches.Add(launch);
-                if (intent.Component == null)
-                {
-                    PendingOutside.Add(launch);
-                }
             }
+
+            Post(() => RunLaunch(launch));
         }
 
-        /// <summary>Finishes an activity. (Runtime: pause, stop, destroy it, deliver its result, resume the one below.)</summary>
+        /// <summary>Finishes an activity: from the UI queue it is paused, stopped and destroyed, its result delivered, the one below resumed.</summary>
         public static void Finish(Activity activity)
         {
             activity.IsFinishing = true;
-            lock (Gate)
-            {
-                Activities.Remove(activity);
-            }
+            Post(() => FinishNow(activity));
         }
 
-        /// <summary>Asks for permissions. (Runtime: the system dialog, then OnRequestPermissionsResult.)</summary>
-        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode, Fragment resultTarget)
-        {
-            lock (Gate)
-            {
-                PermissionRequests.Add(new Launch(activity, null, requestCode, resultTarget) { Permissions = permissions });
-            }
-        }
+        /// <summary>Asks for permissions through the system dialog; the answer reaches OnRequestPermissionsResult.</summary>
+        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode, Fragment resultTarget) =>
+            AskPermissions(new Launch(activity, null, requestCode, resultTarget) { Permissions = permissions });
 
-        /// <summary>Runs a fragment transaction. (Runtime: the fragments' lifecycles and their views in the containers.)</summary>
+        /// <summary>Queues a fragment transaction; it runs from the UI queue (or when its activity starts).</summary>
         public static int Commit(AndroidX.Fragment.App.FragmentTransaction transaction)
         {
-            foreach (var op in transaction.Replacements)
-            {
-                foreach (var old in transaction.Manager.Fragments.Where(f => f.Id == op.Item1 && f != op.Item2))
-                {
-                    transaction.Manager.Removed(old);
-                }
-
-                if (!transaction.Manager.Fragments.Contains(op.Item2))
-                {
-                    transaction.Manager.Added(op.Item2, op.Item1, op.Item3);
-                }
-            }
-
+            transaction.Manager.Pending.Add(transaction);
+            Post(() => ExecutePending(transaction.Manager));
             return 0;
         }
-
-        /// <summary>Builds a view tree from Resources/layout. (Runtime.)</summary>
-        public static View Inflate(Context context, int layoutId, ViewGroup root, bool attachToRoot) =>
-            throw new NotImplementedException("Layout inflation is done by the device runtime.");
-
-        /// <summary>A string resource's value from Resources/values. (Runtime.)</summary>
-        public static string GetString(int id) => throw new NotImplementedException("Resource values are read by the device runtime.");
-
-        /// <summary>A string-array resource's items. (Runtime.)</summary>
-        public static string[] GetStringArray(int id) => throw new NotImplementedException("Resource values are read by the device runtime.");
-
-        /// <summary>A colour resource's ARGB value. (Runtime.)</summary>
-        public static int GetColor(int id) => throw new NotImplementedException("Resource values are read by the device runtime.");
-
-        /// <summary>A drawable resource. (Runtime.)</summary>
-        public static Drawable GetDrawable(int id) => throw new NotImplementedException("Drawables are read by the device runtime.");
-
-        /// <summary>A drawable resource's file. (Runtime.)</summary>
-        public static Stream OpenDrawable(int id) => throw new NotImplementedException("Drawables are read by the device runtime.");
-
-        /// <summary>The values a view's layout attributes give the asked styleable attributes. (Runtime maps ids to names.)</summary>
-        public static TypedArray ObtainStyledAttributes(Context context, IAttributeSet set, int[] attrs) =>
-            set == null || set.AttributeCount == 0 ? new TypedArray(new string[attrs.Length]) : throw new NotImplementedException("Styled attributes are read by the device runtime.");
 
         // ---- System services and storage ----
 
@@ -261,10 +227,14 @@ namespace AndroidStandIn
             }
         }
 
+        /// <summary>Rewrites an asset as it is opened (name, content): installs the app with other settings.</summary>
+        public static Func<string, Stream, Stream> AssetFilter { get; set; }
+
         public static Stream OpenAsset(string fileName)
         {
             var path = Path.Combine(AppDirectory, "Assets", fileName);
-            return File.Exists(path) ? File.OpenRead(path) : throw new Java.Lang.Exception(fileName);
+            var stream = File.Exists(path) ? File.OpenRead(path) : throw new Java.Lang.Exception(fileName);
+            return AssetFilter == null ? stream : AssetFilter(fileName, stream);
         }
 
         /// <summary>Registers a file under a content URI (as a FileProvider or the gallery gives one).</summary>
@@ -325,18 +295,11 @@ namespace AndroidStandIn
         // ---- Services the device offers ----
 
         /// <summary>Runs a JobIntentService's work on a worker thread.</summary>
-        public static void EnqueueWork(Context context, Type serviceType, int jobId, Intent work) => Task.Run(() =>
+        public static void EnqueueWork(Context context, Type serviceType, int jobId, Intent work) => RunInBackground(() =>
         {
-            try
-            {
-                var service = (AndroidX.Core.App.JobIntentService)Activator.CreateInstance(serviceType);
-                service.OnCreate();
-                service.PerformWork(work);
-            }
-            catch (Exception e)
-            {
-                Log("E", "JobIntentService", e.ToString());
-            }
+            var service = (AndroidX.Core.App.JobIntentService)Activator.CreateInstance(serviceType, true);
+            service.OnCreate();
+            service.PerformWork(work);
         });
 
         /// <summary>The device's location (null until the host sets one).</summary>
@@ -413,6 +376,11 @@ namespace AndroidStandIn
             {
                 Snackbars.Add(snackbar);
                 Snackbar = snackbar;
+            }
+
+            if (snackbar.Duration != Snackbar.LengthIndefinite)
+            {
+                new Handler(MainLooper).PostDelayed(() => DismissSnackbar(snackbar), snackbar.Duration == Snackbar.LengthShort ? 1500 : snackbar.Duration == Snackbar.LengthLong ? 2750 : snackbar.Duration);
             }
         }
 
@@ -535,6 +503,7 @@ namespace AndroidStandIn
             public string PackageName => (string)root.Attribute("package") ?? "android.standin";
             public string VersionName => (string)root.Attribute(AndroidNs + "versionName") ?? "1.0";
             public long VersionCode => long.TryParse((string)root.Attribute(AndroidNs + "versionCode"), out var code) ? code : 1;
+            public string Label => ResolveValue((string)root.Element("application")?.Attribute(AndroidNs + "label"));
 
             public Bundle MetaData()
             {
