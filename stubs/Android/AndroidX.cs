@@ -297,43 +297,13 @@ namespace AndroidX.AppCompat.App
         {
         }
 
-        public class Builder : Java.Lang.Object
+        public class Builder : AndroidStandIn.DialogBuilder<AlertDialog, Builder>
         {
-            private readonly List<Action<AlertDialog>> steps = new List<Action<AlertDialog>>();
-            public Builder(Context context) => Context = context;
-
-            public Context Context { get; }
-
-            public Builder SetTitle(int titleId) => Step(d => d.SetTitle(titleId));
-            public Builder SetTitle(string title) => Step(d => d.SetTitle(title));
-            public Builder SetMessage(int messageId) => Step(d => d.MessageText = Context.GetString(messageId));
-            public Builder SetMessage(string message) => Step(d => d.MessageText = message);
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Step(d => d.Buttons[ButtonPositive] = Button(textId, handler));
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Step(d => d.Buttons[ButtonNegative] = Button(textId, handler));
-            public Builder SetCancelable(bool cancelable) => Step(d => d.Cancelable = cancelable);
-
-            public AlertDialog Create()
+            public Builder(Context context) : base(context)
             {
-                var dialog = new AlertDialog(Context);
-                steps.ForEach(step => step(dialog));
-                return dialog;
             }
 
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
-
-            private KeyValuePair<string, EventHandler<DialogClickEventArgs>> Button(int textId, EventHandler<DialogClickEventArgs> handler) =>
-                new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(Context.GetString(textId), handler);
-
-            private Builder Step(Action<AlertDialog> step)
-            {
-                steps.Add(step);
-                return this;
-            }
+            protected override AlertDialog NewDialog() => new AlertDialog(Context);
         }
     }
 }
