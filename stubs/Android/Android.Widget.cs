@@ -1123,6 +1123,7 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context, context.GetString(resId), duration);
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context, text, duration);
-        public void Show() => Device.ShowToast(this);
+        /// <summary>As on Android, a toast is shown only from a thread with a looper (here the UI thread).</summary>
+        public void Show() => Device.ShowToast(Device.IsUiThread ? this : throw new Java.Lang.Exception("Can't toast on a thread that has not called Looper.prepare()"));
     }
 }

@@ -25,10 +25,11 @@ namespace BriveRa.Exceptions
         public bool HasMessage { get; }
 
         /// <summary>
-        /// Constructeur pour acces a informationName sans messages (exceptions sans message).
+        /// Constructeur pour acces a informationName, qui est aussi le message d'exception.
         /// </summary>
         /// <param name="informationName">Nom de l'information.</param>
         public InvalidInformationException(string informationName)
+            : base(informationName)
         {
             this.InformationName = informationName;
         }

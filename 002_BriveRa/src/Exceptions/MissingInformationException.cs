@@ -25,11 +25,11 @@ namespace BriveRa.Exceptions
 		public bool HasMessage { get; }
 
 		/// <summary>
-		/// Constructeur simple.
+		/// Constructeur simple : le nom de l'information est aussi le message d'exception.
 		/// </summary>
 		/// <param name="informationName">Nom de l'information.</param>
 		public MissingInformationException(string informationName)
-		
+			: base(informationName)
 		{
 			this.InformationName = informationName;
 		}

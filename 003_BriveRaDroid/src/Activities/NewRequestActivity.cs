@@ -235,6 +235,8 @@ namespace BriveRa.Droid.Activities
             {
                 if (r.Exception == null)
                 {
+                    SaveUserInfosIfAsked();
+
                     // Continuations may run off the UI thread, so dialogs and toasts are posted
                     // back through RunOnUiThread.
                     RunOnUiThread(() => _progressDialog = ProgressDialog.Show(this, null, GetString(Resource.String.sending_request)));
@@ -272,6 +274,8 @@ namespace BriveRa.Droid.Activities
                                     List<string> paths = await savePhoto;
                                     GeoreportRequest request = newRequest;
                                     string mapPath = await savePhotoMap;
+                                    request.ScreenshotPath = mapPath;
+                                    await MainApplication.Current.RequestRepository.SaveItemAsync(request, false);
 
                                     // Every photo, including the map snapshot, is linked to the
                                     // server's request id so it can be found later with the
@@ -302,7 +306,7 @@ namespace BriveRa.Droid.Activities
 
                     Exception exception = r.Exception.InnerException;
                     Log.Error(exception, exception.Message);
-                    Toast.MakeText(this, exception.Message, ToastLength.Short).Show();
+                    RunOnUiThread(() => Toast.MakeText(this, exception.Message, ToastLength.Short).Show());
                 }
             });
         }
