@@ -1042,7 +1042,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
 
             var tenantId = TenantHelper.GetTenantId(Activity);
             _georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(tenantId);
-            _georeportManager.AccountId = MainApplication.Current.AccountManager.CurrentAccountProfileProvider?.GetAccountProfile().Id;
+            _georeportManager.AccountId = MainApplication.Current.AccountManager.GetAccountProfileFromProvider(false).Result?.GetAccountProfile().Id;
             _geocodingManager = MainApplication.Current.GeocodingManager;
 
             _mapMarkers = new List<RequestMarker>();
