@@ -89,8 +89,8 @@ namespace BriveRa.Droid.Adapters
 
         /// <summary>
         /// Rebuilds the whole list. Each non-empty group is preceded by its header, in the fixed
-        /// order today, last week, last month, last year, and an empty group gets no header.
-        /// Example: 2 today, 0 last week and 1 last month give 5 items: header, 2 requests, header,
+        /// order few minutes ago, today, yesterday, older, and an empty group gets no header.
+        /// Example: 2 few minutes ago, 0 today and 1 yesterday give 5 items: header, 2 requests, header,
         /// 1 request.
         /// </summary>
         public void SetRequests(IList<GeoreportRequest> requests)
@@ -99,11 +99,18 @@ namespace BriveRa.Droid.Adapters
             if (requests == null)
                 throw new ArgumentNullException(nameof(requests));
 
-            GeoreportRequestManager.GroupByModificationDate(requests, out List<GeoreportRequest> today,
-                out List<GeoreportRequest> lastWeek, out List<GeoreportRequest> lastMonth, out List<GeoreportRequest> lastYear);
+            GeoreportRequestManager.GroupByModificationDate(requests, out List<GeoreportRequest> fewMinutesAgo,
+                out List<GeoreportRequest> today, out List<GeoreportRequest> yesterday, out List<GeoreportRequest> older);
 
             // Cleared first so a repeated call replaces the content instead of appending to it.
             _items.Clear();
+
+            if (fewMinutesAgo.Count > 0)
+            {
+                var section = _context.GetString(Resource.String.few_minutes_ago);
+                _items.Add(section);
+                _items.AddRange(fewMinutesAgo);
+            }
 
             if (today.Count > 0)
             {
@@ -112,25 +119,18 @@ namespace BriveRa.Droid.Adapters
                 _items.AddRange(today);
             }
 
-            if (lastWeek.Count > 0)
+            if (yesterday.Count > 0)
             {
-                var section = _context.GetString(Resource.String.last_week);
+                var section = _context.GetString(Resource.String.yesterday);
                 _items.Add(section);
-                _items.AddRange(lastWeek);
+                _items.AddRange(yesterday);
             }
 
-            if (lastMonth.Count > 0)
+            if (older.Count > 0)
             {
-                var section = _context.GetString(Resource.String.last_month);
+                var section = _context.GetString(Resource.String.older);
                 _items.Add(section);
-                _items.AddRange(lastMonth);
-            }
-
-            if (lastYear.Count > 0)
-            {
-                var section = _context.GetString(Resource.String.last_year);
-                _items.Add(section);
-                _items.AddRange(lastYear);
+                _items.AddRange(older);
             }
 
             // Positions can all shift, so a full refresh is signalled rather than per-item
