@@ -252,13 +252,14 @@ namespace AndroidStandIn
             return true;
         }
 
-        /// <summary>The person completes the pending sign-in page: Google Sign-In's, else an OAuth (Xamarin.Auth) one.</summary>
+        /// <summary>The person completes the pending sign-in page: Google Sign-In's, else an OAuth (Xamarin.Auth) one; the account's picture is one CityCloud serves.</summary>
         public static void SignIn(string provider, string id, string email, string first, string last)
         {
+            var picture = GoogleApisUrl.TrimEnd('/') + "/maps/api/staticmap?size=96x96";
             if (provider == "google")
             {
                 var launch = PendingOutside.Last(l => l.Intent.Action == Android.Gms.Auth.Api.SignIn.GoogleSignIn.SignInAction);
-                FinishOutside(launch, Result.Ok, Android.Gms.Auth.Api.SignIn.GoogleSignIn.ResultIntent(id, "id-token-" + id, email, first + " " + last, first, last, null));
+                FinishOutside(launch, Result.Ok, Android.Gms.Auth.Api.SignIn.GoogleSignIn.ResultIntent(id, "id-token-" + id, email, first + " " + last, first, last, picture));
                 return;
             }
 
@@ -266,7 +267,7 @@ namespace AndroidStandIn
             FinishOutside(page, Result.Canceled, null);
             Xamarin.Auth.Authenticator.FromIntent(page.Intent).OnSucceeded(id, new Dictionary<string, string>
             {
-                { "id", id }, { "email", email }, { "first_name", first }, { "last_name", last }, { "provider", provider },
+                { "id", id }, { "email", email }, { "first_name", first }, { "last_name", last }, { "picture", picture }, { "provider", provider },
             });
         }
 
