@@ -5,6 +5,7 @@ namespace AndroidStandIn
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Reflection;
     using System.Threading;
@@ -22,6 +23,7 @@ namespace AndroidStandIn
         private static readonly UiContext Ui = new UiContext();
         private static readonly WorkerContext Worker = new WorkerContext();
         private static SynchronizationContext hostContext;
+        private static (CultureInfo, CultureInfo) hostCulture;
 
         /// <summary>Exceptions the app let escape (a phone would have closed the app).</summary>
         public static List<Exception> Crashes { get; } = new List<Exception>();
@@ -36,7 +38,7 @@ namespace AndroidStandIn
         /// <summary>Async void methods begun on the UI thread and not yet finished, plus work on the device's worker threads.</summary>
         public static int PendingWork => Ui.Operations + Worker.Operations;
 
-        /// <summary>A fresh run of the device on the calling thread (its UI thread): nothing running, the data folder kept.</summary>
+        /// <summary>A fresh run of the device on the calling thread (its UI thread): nothing running, the data folder kept, the locale fr-FR (a phone's, which .NET takes as its culture).</summary>
         public static void Boot(string dataDirectory)
         {
             lock (Gate)
@@ -64,10 +66,12 @@ namespace AndroidStandIn
             AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.Reset();
             MainLooper.Clear();
             hostContext = SynchronizationContext.Current;
+            hostCulture = (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture);
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
             BindUiThread();
         }
 
-        /// <summary>Ends the run: the activities are destroyed, the UI queue dropped, the thread's own context given back.</summary>
+        /// <summary>Ends the run: the activities are destroyed, the UI queue dropped, the thread's own context and culture given back.</summary>
         public static void Shutdown()
         {
             foreach (var activity in Activities.AsEnumerable().Reverse().ToList())
@@ -78,6 +82,7 @@ namespace AndroidStandIn
             Activities.Clear();
             MainLooper.Clear();
             SynchronizationContext.SetSynchronizationContext(hostContext);
+            (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = hostCulture;
         }
 
         /// <summary>Runs work on a worker thread whose async continuations stay counted in <see cref="PendingWork"/>.</summary>
