@@ -37,7 +37,7 @@ namespace BriveRa.Droid
         Icon = "@drawable/application_icon",
         Theme = "@style/SplashTheme",
         NoHistory = false,
-        Exported = false,
+        Exported = true,
         ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation,
         ScreenOrientation = ScreenOrientation.Portrait,
         WindowSoftInputMode = SoftInput.AdjustPan | SoftInput.StateAlwaysHidden

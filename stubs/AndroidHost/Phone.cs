@@ -125,7 +125,7 @@ namespace AndroidHost
                     case "result": Device.FinishOutside(Some(Device.PendingOutside.LastOrDefault(), "outside activity"), A(1) == "ok", w.ElementAtOrDefault(2)); break;
                     case "signin": Device.SignIn(A(1), A(2), A(3), A(4), A(5)); break;
                     case "push": Device.DeliverPush(Regex.Matches(command, "(\\S+?)=(.*?)(?=\\s+[^\\s=]+=|$)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim())); break;
-                    case "link": Device.StartActivity(Device.Application, new Intent(Intent.ActionView, Android.Net.Uri.Parse(A(1))).AddFlags(ActivityFlags.NewTask), -1, null); break;
+                    case "link": Device.StartActivity(null, new Intent(Intent.ActionView, Android.Net.Uri.Parse(A(1))).AddFlags(ActivityFlags.NewTask), -1, null); break;
                     case "notification": Device.TapNotification(N(1)); break;
                     case "wait": Device.RunFor(N(1)); return Screen();
                     case "screen": return Screen();

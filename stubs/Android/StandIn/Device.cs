@@ -481,6 +481,7 @@ namespace AndroidStandIn
                 ResultTarget = resultTarget;
             }
 
+            /// <summary>The app's context that asked; null when another app (a browser's link) asked.</summary>
             public Context From { get; }
 
             public Intent Intent { get; }

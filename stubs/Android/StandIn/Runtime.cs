@@ -337,7 +337,7 @@ namespace AndroidStandIn
         internal static void RunLaunch(Launch launch)
         {
             var intent = launch.Intent;
-            var type = intent.Component ?? ResolveActivity(intent);
+            var type = intent.Component ?? ResolveActivity(intent, launch.From == null);
             var top = CurrentActivity;
             if (type == null)
             {
@@ -573,8 +573,9 @@ namespace AndroidStandIn
 
         private static IEnumerable<Type> AppTypes() => Application?.GetType().Assembly.GetTypes() ?? Type.EmptyTypes;
 
-        /// <summary>The app's activity whose intent filter answers an implicit intent (action and data scheme).</summary>
-        private static Type ResolveActivity(Intent intent) => AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) &&
+        /// <summary>The app's activity whose intent filter answers an implicit intent (action and data scheme); from another app, only an exported one.</summary>
+        private static Type ResolveActivity(Intent intent, bool fromOutside) => AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) &&
+            (!fromOutside || t.GetCustomAttribute<ActivityAttribute>()?.Exported == true) &&
             t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action) &&
                 (f.DataScheme == null || (intent.Data != null && ResolveValue(f.DataScheme) == intent.Data.Scheme))));
 
