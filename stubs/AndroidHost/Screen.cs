@@ -100,11 +100,11 @@ namespace AndroidHost
             d.Append(v.IsFocused ? " (focused)" : string.Empty).Append(v.Enabled ? string.Empty : " (disabled)");
             d.Append(v is MapView m && m.Map != null ? System.FormattableString.Invariant($" camera ({m.Map.CameraPosition.Target.Latitude:0.#####},{m.Map.CameraPosition.Target.Longitude:0.#####}) zoom {m.Map.CameraPosition.Zoom}") : string.Empty);
             d.Append(v is TabHost h ? $" tab {h.CurrentTabTag}" : string.Empty);
-            d.Append(v is Android.Webkit.WebView w && w.Data != null ? $" \"{Short(System.Text.RegularExpressions.Regex.Replace(w.Data, "<[^>]+>", " "))}\"" : string.Empty);
+            d.Append(v is Android.Webkit.WebView w && w.Data != null ? $" \"{Short(System.Text.RegularExpressions.Regex.Replace(w.Data, "<[^>]+>", " "), int.MaxValue)}\"" : string.Empty);
             d.Append(v is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout r && r.Refreshing ? " (refreshing)" : string.Empty);
             return d.ToString();
         }
 
-        private static string Short(string text) => System.Text.RegularExpressions.Regex.Replace(text, "\\s+", " ").Trim() is var t && t.Length > 160 ? t.Substring(0, 157) + "..." : t;
+        private static string Short(string text, int max = 160) => System.Text.RegularExpressions.Regex.Replace(text, "\\s+", " ").Trim() is var t && t.Length > max ? t.Substring(0, max - 3) + "..." : t;
     }
 }
