@@ -1,11 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.Graphics;
 using Android.Widget;
 using AndroidHost;
-using BriveRa.Configuration;
 using BriveRa.Tests.Cloud;
 using CityCloud;
 using Xunit;
@@ -14,39 +12,20 @@ namespace BriveRa.Tests.App
 {
     /// <summary>The account's jobs on the device stand-in, touched as the host's commands do, against CityCloud.</summary>
     [Collection("Config")]
-    public class AccountJobsTests : IDisposable
+    public class AccountJobsTests : AppTests
     {
-        private readonly CloudFixture _cloud;
-        private readonly Config _config = ConfigManager.Instance.Config;
-        private readonly string _data = Path.Combine(Path.GetTempPath(), "brivera-app-" + Guid.NewGuid().ToString("N"));
-
         public AccountJobsTests(CloudFixture cloud)
+            : base(cloud)
         {
-            _cloud = cloud;
         }
 
-        public void Dispose()
+        /// <summary>A new device on Brive's map, signed in with <paramref name="provider"/> as account <paramref name="id"/>.</summary>
+        private Phone SignedIn(string provider, string id, string device = "")
         {
-            ConfigManager.Instance.Config = _config;
-            Directory.Delete(_data, true);
-        }
-
-        private Phone Start(string device = "") => Phone.Start(Path.Combine(_data, device), cloud: _cloud.App.BaseUrl());
-
-        /// <summary>A new device on Brive's map, signed in with <paramref name="provider"/> as account <paramref name="id"/> unless null.</summary>
-        private Phone OnTheMap(string provider = null, string id = null, string device = "")
-        {
-            var phone = Start(device);
-            phone.Do("type edittext D9307");
-            phone.Do("tap abuttonAccept");
-            phone.Do("dialog positive");
-            if (provider != null)
-            {
-                phone.Do("nav navigation_userinformationsfragment");
-                phone.Do($"tap {provider}LoginButton");
-                phone.Do($"signin {provider} {id} ana@example.org Ana Martin");
-            }
-
+            var phone = OnTheMap(device: device);
+            phone.Do("nav navigation_userinformationsfragment");
+            phone.Do($"tap {provider}LoginButton");
+            phone.Do($"signin {provider} {id} ana@example.org Ana Martin");
             return phone;
         }
 
@@ -96,7 +75,7 @@ namespace BriveRa.Tests.App
             }
 
             string[] Rows(string screen) => Regex.Matches(screen, "\\s(?:textView|textViewAddress) TextView \"([^,\"]*)").Select(m => m.Groups[1].Value).ToArray();
-            using (var phone = OnTheMap("google", "demo-user-1"))
+            using (var phone = SignedIn("google", "demo-user-1"))
             {
                 Assert.Equal(new[] { "Il y a quelques minutes", "12 Avenue de Paris", "Plus ancien", "17 Boulevard Anatole France" }, Rows(phone.Do("nav navigation_requestfragment")));
                 Assert.Equal(new[] { "Hier", "5 Rue Toulzac", "Plus ancien", "17 Boulevard Anatole France" }, Rows(phone.Do("tap tabs/1")));
@@ -108,7 +87,7 @@ namespace BriveRa.Tests.App
         {
             foreach (var provider in new[] { "google", "twitter" })
             {
-                using (var phone = OnTheMap(provider, provider + "-user", provider))
+                using (var phone = SignedIn(provider, provider + "-user", provider))
                 {
                     AssertProfile(phone, phone.Screen());
                 }
@@ -132,7 +111,7 @@ namespace BriveRa.Tests.App
         [Fact]
         public void J19_LogoutUnlocksTheForm_ForgetsTheAccount_AndTheListsAskToSignIn()
         {
-            using (var phone = OnTheMap("google", "j19-user"))
+            using (var phone = SignedIn("google", "j19-user"))
             {
                 phone.Do("tap disconnectFromMediaButton");
                 var screen = phone.Do("dialog positive");

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using AndroidHost;
 using AndroidStandIn;
@@ -14,24 +13,12 @@ namespace BriveRa.Tests.App
 {
     /// <summary>The app's first jobs on the device stand-in (started as the host starts it), touched as the host's commands do, against CityCloud.</summary>
     [Collection("Config")]
-    public class AppStartTests : IDisposable
+    public class AppStartTests : AppTests
     {
-        private readonly CloudFixture _cloud;
-        private readonly Config _config = ConfigManager.Instance.Config;
-        private readonly string _data = Path.Combine(Path.GetTempPath(), "brivera-app-" + Guid.NewGuid().ToString("N"));
-
         public AppStartTests(CloudFixture cloud)
+            : base(cloud)
         {
-            _cloud = cloud;
         }
-
-        public void Dispose()
-        {
-            ConfigManager.Instance.Config = _config;
-            Directory.Delete(_data, true);
-        }
-
-        private Phone Start() => Phone.Start(_data, cloud: _cloud.App.BaseUrl());
 
         [Fact]
         public void J0_Start_LoadsConfig_CreatesTables_RegistersForPush_AsksForTheCityCode()

@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AndroidHost;
 using AndroidStandIn;
-using BriveRa.Configuration;
 using BriveRa.Droid;
 using BriveRa.Managers;
 using BriveRa.Tests.Cloud;
@@ -21,33 +20,11 @@ namespace BriveRa.Tests.App
 {
     /// <summary>The jobs after the start (J3-J8, J10, J21-J23) on the device stand-in, touched as the host's commands do, against CityCloud.</summary>
     [Collection("Config")]
-    public class DeviceJobsTests : IDisposable
+    public class DeviceJobsTests : AppTests
     {
-        private readonly CloudFixture _cloud;
-        private readonly Config _config = ConfigManager.Instance.Config;
-        private readonly string _data = Path.Combine(Path.GetTempPath(), "brivera-app-" + Guid.NewGuid().ToString("N"));
-
         public DeviceJobsTests(CloudFixture cloud)
+            : base(cloud)
         {
-            _cloud = cloud;
-        }
-
-        public void Dispose()
-        {
-            ConfigManager.Instance.Config = _config;
-            Directory.Delete(_data, true);
-        }
-
-        private Phone Start(string cloud = null) => Phone.Start(_data, cloud: cloud ?? _cloud.App.BaseUrl());
-
-        /// <summary>Started, Brive chosen, terms accepted, the location permission answered: the map.</summary>
-        private Phone OnTheMap(string permission = "positive", string code = "D9307")
-        {
-            var phone = Start();
-            phone.Do("type edittext " + code);
-            phone.Do("tap abuttonAccept");
-            phone.Do("dialog " + permission);
-            return phone;
         }
 
         private static int Marker(string screen, string snippet) => int.Parse(Regex.Match(screen, "marker (\\d+): \"[^\"]*\" \"" + snippet).Groups[1].Value);
@@ -127,7 +104,7 @@ namespace BriveRa.Tests.App
             managers.Clear();
             try
             {
-                using (var phone = Start("http://127.0.0.1:9"))
+                using (var phone = Start(cloud: "http://127.0.0.1:9"))
                 {
                     Assert.Contains("snackbar: \"Impossible de télécharger les signalements.\" [Réessayer]", phone.Screen());
                 }
@@ -149,7 +126,7 @@ namespace BriveRa.Tests.App
             }
 
             Directory.Delete(_data, true);
-            using (var phone = OnTheMap("negative"))
+            using (var phone = OnTheMap(permission: "negative"))
             {
                 Assert.Contains("snackbar: \"Activez la localisation pour situer votre signalement.\" [Réessayer]", phone.Screen());
             }

@@ -1,8 +1,6 @@
-using System;
 using System.IO;
 using System.Linq;
 using AndroidHost;
-using BriveRa.Configuration;
 using BriveRa.Tests.Cloud;
 using CityCloud;
 using SQLite;
@@ -12,30 +10,17 @@ namespace BriveRa.Tests.App
 {
     /// <summary>The new-report form (J9) and the contact details it takes (J20), on the device stand-in against CityCloud.</summary>
     [Collection("Config")]
-    public class NewRequestTests : IDisposable
+    public class NewRequestTests : AppTests
     {
-        private readonly CloudFixture _cloud;
-        private readonly Config _config = ConfigManager.Instance.Config;
-        private readonly string _data = Path.Combine(Path.GetTempPath(), "brivera-app-" + Guid.NewGuid().ToString("N"));
-
         public NewRequestTests(CloudFixture cloud)
+            : base(cloud)
         {
-            _cloud = cloud;
-        }
-
-        public void Dispose()
-        {
-            ConfigManager.Instance.Config = _config;
-            Directory.Delete(_data, true);
         }
 
         /// <summary>Starts on Brive's map and opens the pothole form at the map's centre.</summary>
         private Phone StartOnPotholeForm()
         {
-            var phone = Phone.Start(_data, cloud: _cloud.App.BaseUrl());
-            phone.Do("type edittext D9307");
-            phone.Do("tap abuttonAccept");
-            phone.Do("dialog positive");
+            var phone = OnTheMap();
             phone.Do("tap target_marker");
             phone.Do("item listview_service_categories 0");
             Assert.StartsWith("== NewRequestActivity \"Nid-de-poule\"", phone.Do("child listview_service_categories 0 0"));
