@@ -118,10 +118,11 @@ namespace Ralvaza.Open311.Models.Georeport
     {
         public string BackupId { get; set; }
         /// <summary>
-        /// Get-only and set in both constructors, so each instance stamps its creation time in UTC.
+        /// Set in both constructors, so each new instance stamps its creation time in UTC; a stored
+        /// backup read from JSON keeps its own.
         /// </summary>
         [JsonProperty(PropertyName = "CreatedOn")]
-        public DateTime? CreatedOn { get; }
+        public DateTime? CreatedOn { get; private set; }
         public string TenantId { get; set; }
         public List<GeoreportServiceDTO> ServicesDefinition { get; set; }
 

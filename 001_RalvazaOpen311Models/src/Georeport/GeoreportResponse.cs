@@ -127,15 +127,14 @@ namespace Ralvaza.Open311.Models.Georeport
 
         /// <summary>
         /// Output only; values read back on deserialization are discarded. Joins DetailedStatus
-        /// names with commas, e.g. RECEIVED,IN_PROCESS; String.Join throws if DetailedStatus is
-        /// null.
+        /// names with commas, e.g. RECEIVED,IN_PROCESS; null when DetailedStatus is null.
         /// </summary>
         [XmlElement]
         public string detailed_status
         {
             get
             {
-                return String.Join(",", DetailedStatus);
+                return DetailedStatus == null ? null : String.Join(",", DetailedStatus);
             }
             set
             {

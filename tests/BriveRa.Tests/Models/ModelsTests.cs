@@ -67,5 +67,19 @@ namespace BriveRa.Tests.Models
             Assert.Empty(new GeographicArea().BoundingBox);
             Assert.Empty(new GeographicArea { Polygon = new Polygon(new[] { new LineString(new IPosition[0]) }) }.BoundingBox);
         }
+
+        [Fact]
+        public void WireModels_RoundTripTheirFieldsThroughJson()
+        {
+            var createdOn = new DateTime(2026, 3, 1, 8, 30, 0, DateTimeKind.Utc);
+            var backup = JsonConvert.DeserializeObject<GeoreportServicesDefinitionBackupDTO>("{\"CreatedOn\":\"2026-03-01T08:30:00Z\"}");
+            Assert.Equal(createdOn, backup.CreatedOn.Value.ToUniversalTime());
+
+            var response = new GeoreportResponseServiceRequest { extended_attributes = new GeoreportResponseExtendedAttribute() };
+            Assert.Contains("\"followers_count\":0", JsonConvert.SerializeObject(response));
+
+            var tagRequest = new Ralvaza.Open311.Models.Notification.NotificationTagRequest { tenant = "brive", tag = "BRV-1001" };
+            Assert.Contains("\"tag\":\"BRV-1001\"", JsonConvert.SerializeObject(tagRequest));
+        }
     }
 }
