@@ -127,12 +127,14 @@ namespace CityCloud
             app.MapGet("/", () => Results.Text("CityCloud: Open311 GeoReport v2 and Google map web services stand-in. Tenants: "
                 + string.Join(", ", st.tenants.Select(t => $"{t.endpoint.tenant_id} (code {CloudState.TenantCode(t.endpoint.tenant_id)})"))));
 
-            // The client sends If-Modified-Since: now and reads only a 200, so discovery always answers 200.
+            // The discovery's changeset is today; a conditional GET from after it answers 304 Not Modified, as HTTP servers do.
             app.MapGet("/georeport/v2/discovery.json", (HttpRequest req) =>
             {
                 lock (st.Sync)
                 {
                     var d = new GeoreportResponseDiscovery { changeset = DateTime.UtcNow.Date, contact = st.contact, key_service = st.key_service };
+                    if (req.GetTypedHeaders().IfModifiedSince?.UtcDateTime >= d.changeset)
+                        return Results.StatusCode(304);
                     foreach (var t in st.tenants)
                     {
                         t.endpoint.url = $"{Root(req)}/{t.endpoint.tenant_id}/georeport/v2";

@@ -46,8 +46,11 @@ namespace BriveRa.Data
             _serverBaseUrl = $"{urlDomain}/{"{0}"}/georeport/v2/";
             _serverTenantUrl = string.Format(_serverBaseUrl, tenant);
             // Each instance has its own client, so all relative paths below resolve against the
-            // tenant set here.
+            // tenant set here. Its Accept header is set once here, so concurrent calls never change
+            // the shared headers.
             Client.BaseAddress = new Uri(_serverTenantUrl);
+            Client.DefaultRequestHeaders.Accept.Add(
+                new MediaTypeWithQualityHeaderValue("application/json"));
             _apiKey = ConfigManager.Instance.Config.PrinetorCloudApiKey;
         }
 
@@ -66,8 +69,6 @@ namespace BriveRa.Data
             var serverUrl = $"{baseUrlDomain}/georeport/v2/discovery.json";
 
             var re = new HttpRequestMessage(HttpMethod.Get, serverUrl);
-            // If-Modified-Since is set to the current local time on each call.
-            re.Headers.IfModifiedSince = new DateTimeOffset(DateTime.Now);
 
             using (var client = new HttpClient())
             {
@@ -95,12 +96,6 @@ namespace BriveRa.Data
 
         public async Task<GeoreportResponseServices> GetServicesAsync(string locale)
         {
-            // The Accept header is reset on the shared client before each call, so it never holds
-            // more than this one value.
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             // HTTP GET
             using (var response = await Client.GetAsync($"services.json?locale={locale}").ConfigureAwait(false))
             {
@@ -121,10 +116,6 @@ namespace BriveRa.Data
         public async Task<GeoreportResponseServiceDefinition> GetServiceDefinitionAsync(
             GeoreportRequestServiceDefinition request)
         {
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             // HTTP GET
             using (var response = await Client.GetAsync($"services/{request.service_code}.json?locale={request.locale}").ConfigureAwait(false))
             {
@@ -153,10 +144,6 @@ namespace BriveRa.Data
 
         public async Task<GeoreportResponseServiceRequests> GetRequestsAsync(List<string> requestIds, string accountId = null)
         {
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             // HTTP GET
             var requestId = String.Join(",", requestIds);
 
@@ -192,8 +179,7 @@ namespace BriveRa.Data
 
         public async Task<GeoreportResponseServiceRequests> GetRequestsAsync(GeoreportRequestServiceRequests request)
         {
-            // Open requests go through Client's base address, which is the constructor's tenant.
-            // Closed requests use this absolute URL built from request.tenant.
+            // Open and closed requests both use this absolute URL built from request.tenant.
             var urlWithTenant = string.Format(_serverBaseUrl, request.tenant);
             var uri = new Uri(urlWithTenant);
 
@@ -217,17 +203,13 @@ namespace BriveRa.Data
 
             path.SetQueryParam("extensions", "true", NullValueHandling.Remove);
 
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             var repository = GeoreportManagerFactory.GetTenantGeoreportManager(request.tenant);
 
             #region Load open and closed requests
 
             // The open request starts now. It runs while the closed-request window is looked up
             // and that query is built.
-            var getOpenRequestsTask = Client.GetAsync(path);
+            var getOpenRequestsTask = Client.GetAsync(urlWithTenant + path);
 
             var closedRequestsPath = new Url("requests.json")
                 .SetQueryParam("status", GeoreportRequestStatus.closed.ToString(), NullValueHandling.Remove)
@@ -292,10 +274,6 @@ namespace BriveRa.Data
 
         public async Task<GeoreportResponseServicePostRequest> PostRequestAsync(GeoreportRequestServicePost request, IList<Byte[]> photos)
         {
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             using (var content = new MultipartFormDataContent())
             {
                 // Mandatory fields
@@ -386,10 +364,6 @@ namespace BriveRa.Data
 
         public async Task<GeoreportResponseServiceRequests> GetFollowedRequestsAsync(string accountId)
         {
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             try
             {
                 // The account id becomes an escaped path segment: accounts/{accountId}/followed.
@@ -423,10 +397,6 @@ namespace BriveRa.Data
 
         public async Task<GeoreportResponseServiceRequests> GetRequestsCreatedByAsync(string accountId)
         {
-            Client.DefaultRequestHeaders.Accept.Clear();
-            Client.DefaultRequestHeaders.Accept.Add(
-                new MediaTypeWithQualityHeaderValue("application/json"));
-
             try
             {
                 var path = new Url("accounts")

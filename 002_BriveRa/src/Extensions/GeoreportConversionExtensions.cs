@@ -183,8 +183,9 @@ namespace BriveRa.Extensions
                 requestServiceName = categories[r.service_code].Services?.FirstOrDefault(t => t.ServiceCode == r.service_code)?.ServiceName;
             }
 
-            // Any failure inside is wrapped with the request id, including a null date via .Value,
-            // unparsable coordinates, missing extended_attributes or an unmapped status.
+            // Any failure inside is wrapped with the request id, including a null requested or
+            // updated date via .Value, unparsable coordinates, missing extended_attributes or an
+            // unmapped status. A missing expected date, which is optional, stays default.
             try
             {
                 var geoReportRequest = new GeoreportRequest
@@ -204,7 +205,7 @@ namespace BriveRa.Extensions
                     AgencyResponsible = r.agency_responsible,
                     RequestedDatetime = r.requested_datetime.Value.ToLocalTime(),
                     UpdatedDatetime = r.updated_datetime.Value.ToLocalTime(),
-                    ExpectedDatetime = r.expected_datetime.Value.ToLocalTime(),
+                    ExpectedDatetime = r.expected_datetime?.ToLocalTime() ?? default(DateTime),
                     Address = r.address,
                     Locale = r.locale,
                     Latitude = float.Parse(r.lat, System.Globalization.CultureInfo.InvariantCulture),

@@ -37,9 +37,7 @@ namespace BriveRa.Managers
         /// <param name="northEastBound">North east bound coordinates.</param>
         public async Task<GeoSearchResult> SuggestAddresses(string hint, GeoCoordinate southWestBound = null, GeoCoordinate northEastBound = null)
         {
-            // Both bounds are ignored and null is always passed, so results are never limited to
-            // an area.
-            return await this._service.SuggestAddresses(hint, null, null);
+            return await this._service.SuggestAddresses(hint, southWestBound, northEastBound);
         }
 
         /// <summary>

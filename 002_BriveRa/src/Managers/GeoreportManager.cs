@@ -23,11 +23,11 @@ namespace BriveRa.Managers
         private IGeoreportService _service;
         private List<Open311Category> _cachedCategories;
         private DateTime? _cachedCategoriesLastUpdate = null;
+        private string _cachedCategoriesLocale;
         /// <summary>
-        /// Static, so this endpoint is shared by all tenants' managers, while the timestamp is per
-        /// instance; one tenant's refresh can replace what another tenant reads.
+        /// Per instance, as its timestamp is, so each tenant's manager keeps its own endpoint.
         /// </summary>
-        private static GeoreportEndpoint _cachedEndpoint;
+        private GeoreportEndpoint _cachedEndpoint;
         private DateTime? _cachedEndpointLastUpdate = null;
 
         #endregion
@@ -67,9 +67,8 @@ namespace BriveRa.Managers
 
         private async Task<List<Open311Category>> GetCategoriesFromCacheAsync(string locale)
         {
-            // The cache is not keyed by locale, so a different locale within five minutes returns
-            // categories in the earlier language.
-            if ((_cachedCategoriesLastUpdate == null) || (DateTime.Now - _cachedCategoriesLastUpdate > _categoriesCacheDuration))
+            // The cache holds one locale; another locale refills it.
+            if ((_cachedCategoriesLastUpdate == null) || (DateTime.Now - _cachedCategoriesLastUpdate > _categoriesCacheDuration) || _cachedCategoriesLocale != locale)
             {
                 // Refills _cachedCategories as a side effect; the result is read from the field
                 // below.
@@ -109,6 +108,7 @@ namespace BriveRa.Managers
             // Every direct call also refreshes the cache and resets its five-minute window.
             _cachedCategories = categories;
             _cachedCategoriesLastUpdate = DateTime.Now;
+            _cachedCategoriesLocale = locale;
 
             return categories;
         }
@@ -135,8 +135,8 @@ namespace BriveRa.Managers
         public async Task<GeoreportRequest> GetRequestAsync(string requestId)
         {
             IEnumerable<GeoreportRequest> requests = await GetRequestsAsync(new List<string>() { requestId }).ConfigureAwait(false);
-            // Takes the first match; an empty result list throws instead of returning null.
-            return requests?.ToList()[0];
+            // Takes the first match; an empty result list gives null.
+            return requests?.FirstOrDefault();
         }
 
         private async Task<IEnumerable<GeoreportRequest>> GetRequestsAsync(Task<GeoreportResponseServiceRequests> getRequestsTask, Task<Dictionary<string, Open311Category>> getCategoriesTask)

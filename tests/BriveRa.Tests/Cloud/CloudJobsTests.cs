@@ -128,6 +128,20 @@ namespace BriveRa.Tests.Cloud
                 (requests["BRV-1003"].Status, requests["BRV-1003"].DetailedStatus, requests["BRV-1003"].Icon));
             Assert.Equal((GeoreportRequestStatusDTO.Closed, GeoreportRequestStatusDetailedDTO.WorkPerformed, "brive"),
                 (requests["BRV-1006"].Status, requests["BRV-1006"].DetailedStatus, requests["BRV-1006"].Tenant));
+            Assert.Null(await Brive.GetRequestAsync("BRV-9999"));
+        }
+
+        [Fact]
+        public async Task TenantManagers_KeepTheirOwnEndpointAndRequests()
+        {
+            var brive = new GeoreportManager("brive");
+            var tulle = new GeoreportManager("tulle");
+            Assert.Equal(new int?[] { 7, 14, 7 }, new[] { await brive.GetClosedRequestDisplayDurationTenantAsync(),
+                await tulle.GetClosedRequestDisplayDurationTenantAsync(), await brive.GetClosedRequestDisplayDurationTenantAsync() });
+
+            var tulleRequests = await new PrinetorCloudGeoreportService("brive").GetRequestsAsync(new GeoreportRequestServiceRequests { tenant = "tulle" });
+            Assert.NotEmpty(tulleRequests);
+            Assert.All(tulleRequests, r => Assert.StartsWith("TUL-", r.service_request_id));
         }
 
         [Fact]

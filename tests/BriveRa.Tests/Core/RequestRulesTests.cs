@@ -6,6 +6,7 @@ using BriveRa.Exceptions;
 using BriveRa.Extensions;
 using BriveRa.Managers;
 using BriveRa.Models;
+using BriveRa.Models.Geo;
 using BriveRa.Models.Orm;
 using BriveRa.Utils;
 using Newtonsoft.Json;
@@ -72,7 +73,10 @@ namespace BriveRa.Tests.Core
  ""lat"":""45.15"",""long"":""1.53"",""extended_attributes"":{""detailed_status"":""REJECTED""}},
 {""service_request_id"":""3"",""status"":""open"",""service_code"":""S1"",
  ""requested_datetime"":""2024-05-01T08:00:00Z"",""updated_datetime"":""2024-05-02T08:00:00Z"",
- ""lat"":""45.15"",""long"":""1.53"",""extended_attributes"":{}}
+ ""lat"":""45.15"",""long"":""1.53"",""extended_attributes"":{}},
+{""service_request_id"":""4"",""status"":""open"",""service_code"":""S1"",
+ ""requested_datetime"":""2024-05-01T08:00:00Z"",""updated_datetime"":""2024-05-02T08:00:00Z"",
+ ""lat"":""nord"",""long"":""1.53"",""extended_attributes"":{}}
 ]";
 
         private static Dictionary<string, Open311Category> Categories()
@@ -98,8 +102,21 @@ namespace BriveRa.Tests.Core
                 (known.FollowersCount, known.Followed, known.Longitude, known.UpdatedDatetime, known.PhotosUrls.Single()));
             Assert.Equal(("new_query", "Autre", "Autre", GeoreportRequestStatusDTO.Closed, GeoreportRequestStatusDetailedDTO.Rejected),
                 (unknown.Icon, unknown.Category, unknown.ServiceName, unknown.Status, unknown.DetailedStatus));
-            var missingDate = Assert.Throws<GeoreportRequestConversionException>(() => wire[2].ToGeoreportRequest("brive", Categories()));
-            Assert.Equal("3", missingDate.RequestId);
+            Assert.Equal(default(DateTime), wire[2].ToGeoreportRequest("brive", Categories()).ExpectedDatetime);
+            var badPlace = Assert.Throws<GeoreportRequestConversionException>(() => wire[3].ToGeoreportRequest("brive", Categories()));
+            Assert.Equal("4", badPlace.RequestId);
+        }
+
+        [Fact]
+        public void EqualRequestsAndCoordinates_HashAlikeAndLieNoDistanceApart()
+        {
+            var online = new[] { new GeoreportRequest { ServiceRequestId = "BRV-1001", Description = "Trou" } };
+            var local = new[] { new GeoreportRequest { ServiceRequestId = "BRV-1001", Description = "Trou profond" } };
+            Assert.Empty(online.Except(local, new GeoreportRequestComparer()));
+
+            var place = new GeoCoordinate(45.1598, 1.5335);
+            Assert.Single(new HashSet<GeoCoordinate> { place, new GeoCoordinate(45.1598, 1.5335) });
+            Assert.Equal(0, place.DistanceTo(new GeoCoordinate(45.1598, 1.5335)));
         }
 
         [Fact]

@@ -67,9 +67,8 @@ namespace BriveRa.Models.Geo
         /// </summary>
         public override int GetHashCode()
         {
-            // Hash is reference-based, so two equal coordinates can hash differently; keep this in
-            // mind before using them as dictionary or set keys.
-            return base.GetHashCode();
+            // Built from the same two values Equals compares, so equal coordinates hash alike.
+            return Latitude.GetHashCode() ^ Longitude.GetHashCode();
         }
 
         /// <summary>
@@ -127,9 +126,9 @@ namespace BriveRa.Models.Geo
                 Math.Sin(baseRad) * Math.Sin(targetRad) + Math.Cos(baseRad) *
                 Math.Cos(targetRad) * Math.Cos(theta);
 
-            // Rounding can push the cosine slightly above 1 for identical or very close points,
-            // and Acos then returns NaN.
-            dist = Math.Acos(dist);
+            // Rounding can push the cosine slightly above 1 for identical or very close points, so
+            // it is clamped to [-1, 1] before Acos, which would return NaN.
+            dist = Math.Acos(Math.Max(-1, Math.Min(1, dist)));
             dist = dist * 180 / Math.PI;
             // One degree is 60 nautical miles, and 1.1515 turns those into statute miles, so every
             // unit is derived from miles.

@@ -21,9 +21,8 @@ namespace BriveRa.Models.Orm
 
         public int GetHashCode(GeoreportRequest obj)
         {
-            // The hash mixes in a lowercased Description, so matching ids fall in the same bucket
-            // only when their descriptions also agree, ignoring case.
-            return (obj.ServiceRequestId + obj.Description).ToLower().GetHashCode();
+            // Built from the id alone, as Equals is, so matching ids fall in the same bucket.
+            return (obj.ServiceRequestId ?? string.Empty).GetHashCode();
         }
     }
 }
