@@ -205,7 +205,7 @@ namespace BriveRa.Droid
             }
         }
 
-        void ShowIncomingRequestDetails(string requestId, bool isRequestLocal)
+        async void ShowIncomingRequestDetails(string requestId, bool isRequestLocal)
         {
             var requestDetailsIntent = new Intent(this, typeof(RequestDetailsActivity));
             requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, isRequestLocal);
@@ -220,11 +220,20 @@ namespace BriveRa.Droid
             {
                 var tenantId = TenantHelper.GetTenantId(this);
                 var georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(tenantId);
-                var task = Task.Run(async () => await georeportManager.GetRequestAsync(requestId));
-                // This blocks the UI thread until the network call completes, and a failure
-                // surfaces as an AggregateException.
-                task.Wait();
-                var serializedRequest = JsonConvert.SerializeObject(task.Result);
+                // Awaited, so the UI thread does not block; a failure or an unknown id opens
+                // nothing.
+                BriveRa.Models.Orm.GeoreportRequest request = null;
+                try
+                {
+                    request = await georeportManager.GetRequestAsync(requestId);
+                }
+                catch (System.Exception e)
+                {
+                    Log.Error(Tag, e.Message);
+                }
+                if (request == null)
+                    return;
+                var serializedRequest = JsonConvert.SerializeObject(request);
 
                 requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyRequest, serializedRequest);
             }

@@ -151,7 +151,7 @@ namespace BriveRa.Droid
             DeviceAndroidId = Settings.Secure.GetString(ContentResolver, Settings.Secure.AndroidId);
         }
 
-        async public override void OnCreate()
+        public override void OnCreate()
         {
             base.OnCreate();
 
@@ -211,11 +211,11 @@ namespace BriveRa.Droid
             // be created in this order before either is used.
             var sqlite = new SqliteAndroid("main.db");
             RequestRepository = new RequestRepository(sqlite);
-            // OnCreate is async void, so activities can start before these awaits finish and see
-            // the repositories set but their tables not yet created.
-            await RequestRepository.CreateTableAsync();
             PhotoRepository = new PhotoRepository(sqlite);
-            await PhotoRepository.CreateTableAsync();
+            // The tables are created before OnCreate returns, so no activity can reach a
+            // repository before its table exists.
+            RequestRepository.CreateTableAsync().Wait();
+            PhotoRepository.CreateTableAsync().Wait();
             NotificationManager.Instance.Initialize(DeviceAndroidId, NotificationPlatform.gcm);
             // Without Play Services no push registration is queued and notifications stay disabled
             // for the session.

@@ -396,7 +396,19 @@ namespace Android.App
 
         internal PendingIntentFlags Flags { get; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, flags);
+        private static readonly Dictionary<(int, Type, string, string), PendingIntent> existing = new Dictionary<(int, Type, string, string), PendingIntent>();
+
+        /// <summary>As on Android: an equal intent (target, action and data; extras aside) with the same request code gets the pending intent made before, extras and all, unless UpdateCurrent replaces them.</summary>
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            var key = (requestCode, intent.Component, intent.Action, intent.Data?.ToString());
+            lock (existing)
+            {
+                return existing.TryGetValue(key, out var pending) && !flags.HasFlag(PendingIntentFlags.UpdateCurrent)
+                    ? pending : existing[key] = new PendingIntent(context, requestCode, intent, flags);
+            }
+        }
+
         public void Send() => Device.StartActivity(Context, Intent, -1, null);
     }
 

@@ -205,5 +205,7 @@ namespace Android.Webkit
             Data = data;
             MimeType = mimeType;
         }
+
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => LoadData(data, mimeType, encoding);
     }
 }

@@ -28,11 +28,5 @@ namespace Firebase.Messaging
     {
         public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
         public global::Android.Gms.Tasks.Task GetToken() => global::Android.Gms.Tasks.Task.From(() => Device.FcmToken);
-
-        public global::Android.Gms.Tasks.Task DeleteToken() => global::Android.Gms.Tasks.Task.From(() =>
-        {
-            Device.DeleteFcmToken();
-            return null;
-        });
     }
 }

@@ -33,9 +33,9 @@ namespace BriveRa.Droid.Activities
             string title = Intent.GetStringExtra(BundleKeyTitle);
             Title = title;
             string content = Intent.GetStringExtra(BundleKeyContent);
-            // The content is loaded as an inline document. The MIME type carries the charset so
-            // that non-ASCII text renders correctly.
-            FindViewById<WebView>(Resource.Id.webView).LoadData(content, "text/html; charset=utf-8", "UTF-8");
+            // The content is loaded as an inline document with no base URL, so a '#' or '%' in the
+            // HTML is text, not URL syntax; the encoding names its charset.
+            FindViewById<WebView>(Resource.Id.webView).LoadDataWithBaseURL(null, content, "text/html", "UTF-8", null);
 
         }
 

@@ -163,7 +163,8 @@ namespace BriveRa.Droid.Activities
             _sendButton = FindViewById<FloatingActionButton>(Resource.Id.sendButton);
             _sendButton.Click += OnSendButtonClicked;
 
-            // A failed map download only shows a snackbar; _screenshot then stays null.
+            // A failed map download only shows a snackbar; _screenshot then stays null and the
+            // request is stored without a map picture.
             try
             {
                 Bitmap bitmap = await loadScreenshot;
@@ -256,12 +257,12 @@ namespace BriveRa.Droid.Activities
                             // save request photos
                             Task<List<string>> savePhoto = SavePhotosToAppPhotoFolder(_photos);
 
-                            // save screenshot
+                            // save screenshot, when the map was downloaded
                             MemoryStream sbitmap = new MemoryStream();
                             // This PNG stream is filled but not used; the map file comes from the
                             // next line.
-                            _screenshot.Compress(Bitmap.CompressFormat.Png, 100, sbitmap);
-                            Task<string> savePhotoMap = SavePhotoToAppPhotoFolder(_screenshot);
+                            _screenshot?.Compress(Bitmap.CompressFormat.Png, 100, sbitmap);
+                            Task<string> savePhotoMap = _screenshot == null ? Task.FromResult<string>(null) : SavePhotoToAppPhotoFolder(_screenshot);
 
                             Task.WhenAll(savePhoto, savePhotoMap, saveData).ContinueWith(async (q) =>
                             {
@@ -282,8 +283,11 @@ namespace BriveRa.Droid.Activities
                                     // request.
                                     IEnumerable<Photo> photos = paths.Select(s => new Photo() { Path = s, RequestId = t.Result.service_request_id });
                                     await MainApplication.Current.PhotoRepository.SaveItemsAsync(photos, true);
-                                    Photo photoMap = new Photo() { Path = mapPath, RequestId = t.Result.service_request_id };
-                                    await MainApplication.Current.PhotoRepository.SaveItemAsync(photoMap, true);
+                                    if (mapPath != null)
+                                    {
+                                        Photo photoMap = new Photo() { Path = mapPath, RequestId = t.Result.service_request_id };
+                                        await MainApplication.Current.PhotoRepository.SaveItemAsync(photoMap, true);
+                                    }
 
                                     new NotificationService(this).SendNotificationSuccessOfRequest(request);
                                 }
@@ -291,12 +295,15 @@ namespace BriveRa.Droid.Activities
                         }
                         else
                         {
-                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(this);
-                            Android.App.AlertDialog alert = dialog.Create();
-                            alert.SetTitle(BriveRa.Resource.String.error_title);
-                            alert.SetMessage(t.Exception.Message);
-                            alert.SetButton(Resources.GetString(BriveRa.Resource.String.ok_button_title), (c, ev) => { });
-                            alert.Show();
+                            RunOnUiThread(() =>
+                            {
+                                Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(this);
+                                Android.App.AlertDialog alert = dialog.Create();
+                                alert.SetTitle(BriveRa.Resource.String.error_title);
+                                alert.SetMessage(t.Exception.Message);
+                                alert.SetButton(Resources.GetString(BriveRa.Resource.String.ok_button_title), (c, ev) => { });
+                                alert.Show();
+                            });
                         }
                     });
                 }
@@ -546,7 +553,8 @@ namespace BriveRa.Droid.Activities
             }
 
             // An email is checked for format whenever one is given, even when the service does not
-            // require it.
+            // require it; a cleared field sends none.
+            _request.email = null;
             if (!string.IsNullOrWhiteSpace(email))
             {
                 if (BriveRa.Utils.Tools.IsEmailAddressValid(email))
@@ -576,6 +584,7 @@ namespace BriveRa.Droid.Activities
                 }
             }
 
+            _request.phone = null;
             if (!string.IsNullOrWhiteSpace(phone))
             {
                 // A phone number given with fewer than four characters is rejected, whether or not

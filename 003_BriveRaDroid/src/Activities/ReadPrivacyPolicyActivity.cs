@@ -28,7 +28,7 @@ namespace BriveRa.Droid.Activities
             // {0} receives the city name and {1} the DPO e-mail. Literal braces in the HTML must
             // be doubled.
             var content = string.Format(privacypolicy, openDataCity, dpoMail);
-            FindViewById<WebView>(Resource.Id.webView).LoadData(content, "text/html; charset=utf-8", "UTF-8");
+            FindViewById<WebView>(Resource.Id.webView).LoadDataWithBaseURL(null, content, "text/html", "UTF-8", null);
         }
     }
 }

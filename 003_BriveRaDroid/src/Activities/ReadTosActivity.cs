@@ -29,7 +29,7 @@ namespace BriveRa.Droid.Activities
             // {0} receives the city name and {1} the DPO e-mail. Literal braces in the HTML must
             // be doubled.
             var content = string.Format(html, openDataCity, dpoMail);
-            webview.LoadData(content, "text/html; charset=utf-8", "UTF-8");
+            webview.LoadDataWithBaseURL(null, content, "text/html", "UTF-8", null);
         }
     }
 }

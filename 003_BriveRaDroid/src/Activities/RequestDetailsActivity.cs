@@ -99,6 +99,13 @@ namespace BriveRa.Droid.Activities
                 _request = JsonConvert.DeserializeObject<GeoreportRequest>(requestToJson);
             }
 
+            // A push that names no request stored on the device has no details to show.
+            if (_request == null)
+            {
+                Finish();
+                return;
+            }
+
             // A null Followed is treated as not followed.
             _followed = _request.Followed ?? false;
             _followersCount = _request.FollowersCount;
@@ -187,8 +194,9 @@ namespace BriveRa.Droid.Activities
 
             FindViewById<TextView>(Resource.Id.label_status_notes).Text = _request.StatusNotes;
 
-            // Put screenshot
-            if (_isRequestLocale)
+            // Put screenshot; a stored request sent while its map could not be downloaded has none
+            // and gets a static map as a remote one does.
+            if (_isRequestLocale && _request.ScreenshotPath != null)
                 FindViewById<ImageView>(Resource.Id.imageview_map).SetImageURI(Uri.FromFile(new Java.IO.File(_request.ScreenshotPath)));
             else
             {

@@ -59,6 +59,7 @@ namespace BriveRa.Droid.Activities
                 Intent intent = new Intent(this, typeof(MainActivity));
                 StartActivity(intent);
                 Finish();
+                return;
             }
 
             // The dialog theme replaces the splash theme before the layout is inflated, so the

@@ -188,8 +188,9 @@ namespace BriveRa.Droid.Adapters
                 if (!_bitmapsDictionary.TryGetValue(request.ServiceRequestId, out Bitmap bitmap))
                 {
                     // Local requests decode their saved screenshot file synchronously. Any other
-                    // request fetches a static map asynchronously.
-                    if (request.IsLocal)
+                    // request, or a local one saved without a map, fetches a static map
+                    // asynchronously.
+                    if (request.IsLocal && request.ScreenshotPath != null)
                     {
                         var inputStream = Application.Context.ContentResolver
                             .OpenInputStream(Android.Net.Uri.FromFile(new Java.IO.File(request.ScreenshotPath)));
@@ -209,8 +210,9 @@ namespace BriveRa.Droid.Adapters
                     else
                     {
 #pragma warning disable 4014
-                        // Not awaited, so binding returns at once. The map is set on this captured
-                        // holder and cached when the download finishes.
+                        // Not awaited, so binding returns at once. The map is cached when the
+                        // download finishes, and set on this holder if it still shows the request.
+                        requestViewHolder.ImageViewMap.SetImageBitmap(null);
                         ChargeOnLineScreenshotAsync(request, requestViewHolder);
 #pragma warning restore 4014
                     }
@@ -239,7 +241,9 @@ namespace BriveRa.Droid.Adapters
             var mapBitmap = await mapService.GetMap(requestCoordinate, mapWidthPixels, mapHeightPixels, 17f);
             var mapWithIconBitmap = Tools.AddIconToMap(_context, mapBitmap, request.Icon, false);
             AddBitmapToDictionary(request.ServiceRequestId, mapWithIconBitmap);
-            h.ImageViewMap.SetImageBitmap(mapWithIconBitmap);
+            // A holder recycled for another row meanwhile keeps that row's map.
+            if (h.AdapterPosition == _items.IndexOf(request))
+                h.ImageViewMap.SetImageBitmap(mapWithIconBitmap);
         }
 
         private void OnRequestClicked(object sender, ItemClickEventArgs e)

@@ -130,10 +130,11 @@ namespace BriveRa.Droid.Controllers
 
         public void GetPhotoFromCamera()
         {
-            // The camera intent is launched right away even when permissions are still being
-            // requested; a grant then launches the camera a second time from
+            // While permissions are being requested the camera waits; a grant launches it from
             // OnRequestPermissionsResult.
             AskPermission();
+            if (_isAskingPermission)
+                return;
             var cameraIntent = new Intent(MediaStore.ActionImageCapture);
 
             try
@@ -205,9 +206,9 @@ namespace BriveRa.Droid.Controllers
         {
             if (requestCode == Utils.Constants.CameraPermissionRequestCode)
             {
-                var permissionGranted = true;
+                var permissionGranted = grantResults.Length > 0;
                 // All requested permissions must be granted; the loop stops at the first refusal.
-                // An empty result array counts as granted.
+                // An empty result array (a dismissed request) counts as refused.
                 for (var i = 0; i < grantResults.Length && permissionGranted; i++)
                     permissionGranted = grantResults[i] == Android.Content.PM.Permission.Granted;
                 _isAskingPermission = false;
@@ -276,6 +277,7 @@ namespace BriveRa.Droid.Controllers
 
                     // Verify that path exists.
                     var stream = _context.ContentResolver.OpenInputStream(imageURi);
+                    stream.Close();
 
                     _adapter.AddPhotoFromUri(imageURi);
 

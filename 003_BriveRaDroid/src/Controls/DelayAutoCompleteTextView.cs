@@ -96,8 +96,9 @@ namespace BriveRa.Droid.Controls
 
                 e.Handled = true;
             }
-            // This runs after the branch above, so the event is always reported as not handled.
-            e.Handled = false;
+            // Only a touch outside the clear icon is left to the text view.
+            else
+                e.Handled = false;
         }
 
         /// <summary>

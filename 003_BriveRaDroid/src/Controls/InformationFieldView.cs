@@ -20,7 +20,7 @@ namespace BriveRa.Droid.Controls
         private bool _required;
         private bool _singleLine;
         private InputTypes _inputType;
-        private bool _enabled;
+        private bool _enabled = true;
         private bool _isValid;
 
         private TextView _titleTextView;
@@ -42,7 +42,7 @@ namespace BriveRa.Droid.Controls
                 _title = value;
                 if (_titleTextView != null)
                 {
-                    _titleTextView.Text = _title;
+                    GenerateTitle();
                 }
             }
         }
@@ -71,9 +71,8 @@ namespace BriveRa.Droid.Controls
                 _contentEditText.SetSingleLine(_singleLine);
                 if (_singleLine)
                 {
-                    // XOR toggles the flag rather than clearing it, so this assumes the multi-line
-                    // flag is currently set.
-                    this.InputType = this.InputType ^ InputTypes.TextFlagMultiLine;
+                    // Clears the multi-line flag whether or not it was set.
+                    this.InputType = this.InputType & ~InputTypes.TextFlagMultiLine;
                 }
                 else
                 {
@@ -149,7 +148,7 @@ namespace BriveRa.Droid.Controls
 
         /// <summary>
         /// This constructor and the single-argument one skip attribute reading, so the fields keep
-        /// their C# defaults, including enabled being false.
+        /// their C# defaults, with enabled starting true.
         /// </summary>
         public InformationFieldView(Context context, IAttributeSet attrs, int defStylAttr) : base(context, attrs, defStylAttr)
         {

@@ -112,21 +112,23 @@ namespace BriveRa.Droid.Fragments
 			catch (Exception ex)
 			{
 				Log.Error(ex, "Erreur lors de la requete des des demandes suivies.");
-				Snackbar.Make(_baseMenu, Resource.String.download_error, BaseTransientBottomBar.LengthLong).Show();
+				Activity?.RunOnUiThread(() => Snackbar.Make(_baseMenu, Resource.String.download_error, BaseTransientBottomBar.LengthLong).Show());
 			}
-			Activity.RunOnUiThread(() =>
+			// Activity is null once the fragment is detached; the list is then left untouched.
+			Activity?.RunOnUiThread(() =>
 				{
-					// An empty or null list disables swipe refresh, so the user cannot pull again
-					// from the empty view.
+					// An empty or null list shows the empty view; swipe refresh stays on, so the
+					// user can pull again, and a later non-empty load shows the list again.
 					if (_requests == null || _requests.Count == 0)
 					{
-						_refreshLayout.Enabled = false;
 						_recycleView.Visibility = ViewStates.Gone;
 						_textViewEmpty.Visibility = ViewStates.Visible;
 						_textViewEmpty.Text = GetString(Resource.String.emptyview_followed_request);
 					}
 					else
 					{
+						_recycleView.Visibility = ViewStates.Visible;
+						_textViewEmpty.Visibility = ViewStates.Gone;
 						LinearLayoutManager layoutManager = new LinearLayoutManager(this.Context);
 						_recycleView.SetLayoutManager(layoutManager);
 						// A new adapter is created on each successful load, replacing any previous

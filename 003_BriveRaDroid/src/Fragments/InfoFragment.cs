@@ -69,7 +69,7 @@ namespace BriveRa.Droid.Fragments
 				Text = TenantHelper.GetTenantId(Activity),
 				LayoutParameters = new TableRow.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent),
 				Gravity = GravityFlags.CenterVertical,
-				TextSize = Tools.SpToPixel(16)
+				TextSize = 16
 			};
 			TextViewCompat.SetTextAppearance(textViewtenantInfo, Resource.Style.MainText);
 			rowTenantInfo.AddView(textViewtenantInfo);

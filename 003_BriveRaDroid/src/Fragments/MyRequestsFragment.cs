@@ -83,22 +83,21 @@ namespace BriveRa.Droid.Fragments
 
             _refreshLayout.Refreshing = true;
 
-            // The first load runs the synchronisation with _accountId still null, because the
-            // account id is only read further down; later refreshes reuse the id found by the
-            // previous run.
+            // The account id is read before the synchronisation, so every load, the first included,
+            // synchronises with the signed-in account.
             try
             {
-                //Synchronise les demandes du device avec celles en ligne.
-                _requests = await GeoreportRequestManager.SynchronizeLocalsWithRemotes(_requestRepository, _accountId);
-
                 //Récupère le profile de l'utilisateur si connecté.
                 _accountProfile = MainApplication.Current.AccountManager.CurrentAccountProfileProvider;
+                _accountId = _accountProfile?.GetAccountProfile().Id;
+
+                //Synchronise les demandes du device avec celles en ligne.
+                _requests = await GeoreportRequestManager.SynchronizeLocalsWithRemotes(_requestRepository, _accountId);
 
                 if (_accountProfile != null)
                 {
                     // Online requests are merged only for a signed-in user; when signed out the
                     // list stays whatever the synchronisation returned.
-                    _accountId = _accountProfile.GetAccountProfile().Id;
 
                     //Ajoute les demandes en ligne aux demandes locales..
                     await MergeOnlineRequests(_accountId);
@@ -136,11 +135,10 @@ namespace BriveRa.Droid.Fragments
             // then left untouched without throwing.
             Activity?.RunOnUiThread(() =>
             {
-                // A null list and an empty list are treated the same, and pull-to-refresh is
-                // switched off, so this view can only reload when the fragment is created again.
+                // A null list and an empty list are treated the same; pull-to-refresh stays on, so
+                // the view can reload, and a later non-empty load shows the list again.
                 if (_requests == null || _requests?.Count == 0)
                 {
-                    _refreshLayout.Enabled = false;
                     _recycleView.Visibility = ViewStates.Gone;
                     _textViewEmpty.Visibility = ViewStates.Visible;
                     _textViewEmpty.Text = GetString(Resource.String.my_requests_empty_message);
@@ -149,6 +147,8 @@ namespace BriveRa.Droid.Fragments
                 {
                     // A fresh layout manager and adapter are attached on each refresh rather than
                     // reusing the previous ones.
+                    _recycleView.Visibility = ViewStates.Visible;
+                    _textViewEmpty.Visibility = ViewStates.Gone;
                     var layoutManager = new LinearLayoutManager(Context);
                     _recycleView.SetLayoutManager(layoutManager);
 

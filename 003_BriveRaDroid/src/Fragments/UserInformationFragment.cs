@@ -160,9 +160,8 @@ namespace BriveRa.Droid.Fragments
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            // Concatenating a null Intent prints an empty string, so logging does not fail when
-            // data is null.
-            Log.Debug(Tag, "onActivityResult:" + requestCode.ToString() + ":" + resultCode.ToString() + ":" + data);
+            // The values are logging arguments, so logging does not fail when data is null.
+            Log.Debug("{0} onActivityResult:{1}:{2}:{3}", Tag, requestCode, resultCode, data);
 
             // Only Google sign-in returns through here. The Twitter and Facebook flows report back
             // through the authentication interface callbacks.
@@ -327,16 +326,16 @@ namespace BriveRa.Droid.Fragments
             string lastName = _fieldLastName.Content;
             string email = _fieldEmail.Content;
             string phone = _fieldPhone.Content;
+            // The keys are read now too: the answer can come after this fragment has left.
+            string firstNamePreferencesKey = Resources.GetString(Resource.String.user_information_file_first_name);
+            string lastNamePreferencesKey = Resources.GetString(Resource.String.user_information_file_last_name);
+            string emailPreferencesKey = Resources.GetString(Resource.String.user_information_file_email);
+            string phonePreferencesKey = Resources.GetString(Resource.String.user_information_file_phone);
 
             AlertDialog.Builder builder = new AlertDialog.Builder(Context);
             builder.SetMessage(Resource.String.QUESTION_SAVE_USER_INFO);
             builder.SetPositiveButton(Resource.String.YES, (o, e) =>
             {
-                string firstNamePreferencesKey = Resources.GetString(Resource.String.user_information_file_first_name);
-                string lastNamePreferencesKey = Resources.GetString(Resource.String.user_information_file_last_name);
-                string emailPreferencesKey = Resources.GetString(Resource.String.user_information_file_email);
-                string phonePreferencesKey = Resources.GetString(Resource.String.user_information_file_phone);
-
                 editor.PutString(firstNamePreferencesKey, firstName);
                 editor.PutString(lastNamePreferencesKey, lastName);
                 editor.PutString(emailPreferencesKey, email);
@@ -358,6 +357,10 @@ namespace BriveRa.Droid.Fragments
                     }
                 }
             });
+            // Asked only when a field differs from what is stored, as each field is also kept when
+            // it loses focus.
+            if (CompareUnsavedData())
+                builder.Show();
         }
 
         /// <summary>
@@ -488,11 +491,14 @@ namespace BriveRa.Droid.Fragments
 
 
         /// <summary>
-        /// Expects a non-null profile, since it is dereferenced immediately. All optional sections
-        /// are hidden first, then only the logout section is shown again.
+        /// A null profile (no provider) leaves the form as it is. All optional sections are hidden
+        /// first, then only the logout section is shown again.
         /// </summary>
-        private void UpdateForm(AccountProfile accountProfile)
+        private async void UpdateForm(AccountProfile accountProfile)
         {
+            if (accountProfile == null)
+                return;
+
             // A missing name leaves a stray space. For example, "Ana" + " " + "" gives "Ana ".
             _messageMainTextView.Text = accountProfile.FirstName + " " + accountProfile.LastName;
             _messageMainTextView.SetTypeface(Typeface.Default, TypefaceStyle.Bold);
@@ -521,9 +527,9 @@ namespace BriveRa.Droid.Fragments
             _infoSeparatorView.Visibility = ViewStates.Gone;
 
             _logOutButtonsLinearLayout.Visibility = ViewStates.Visible;
-            // Downloads synchronously before returning. The form below is filled only after the
-            // image fetch finishes or fails.
-            Bitmap imageBitmap = GetImageBitmapFromUrl(accountProfile.Picture);
+            // Downloads off the UI thread. The form below is filled only after the image fetch
+            // finishes or fails.
+            Bitmap imageBitmap = await GetImageBitmapFromUrl(accountProfile.Picture);
             _profilImage.SetImageBitmap(imageBitmap);
             string firstName = accountProfile.FirstName;
 
@@ -599,7 +605,7 @@ namespace BriveRa.Droid.Fragments
         /// Starts from the grey placeholder. That placeholder is returned when the download throws
         /// or returns no bytes, and the orange fill is applied only after bytes arrive.
         /// </summary>
-        private Bitmap GetImageBitmapFromUrl(string url)
+        private async Task<Bitmap> GetImageBitmapFromUrl(string url)
         {
             Bitmap imageBitmap = null;
             imageBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.account_grey);
@@ -608,7 +614,7 @@ namespace BriveRa.Droid.Fragments
             {
                 using (var webClient = new WebClient())
                 {
-                    var imageBytes = webClient.DownloadData(url);
+                    var imageBytes = await webClient.DownloadDataTaskAsync(url);
                     if (imageBytes != null && imageBytes.Length > 0)
                     {
                         imageBitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);

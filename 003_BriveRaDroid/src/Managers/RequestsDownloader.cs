@@ -127,6 +127,8 @@ namespace BriveRa.Droid.Managers
 		public void Stop()
 		{
 			_stopRequested = true;
+			// A stop also cancels a restart still pending from Restart.
+			_restart = false;
 			Log.Debug("stop requested");
 		}
 

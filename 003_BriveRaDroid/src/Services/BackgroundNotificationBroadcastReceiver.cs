@@ -55,18 +55,18 @@ namespace BriveRa.Droid.Services
             if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 // Request code 0 and id 0 below mean each new notification replaces the previous
-                // one and its pending intent.
+                // one, and UpdateCurrent gives its pending intent the new request's extras.
                 pendingIntent = PendingIntent.GetActivity(context,
                     0,
                     notificationIntent,
-                    PendingIntentFlags.Immutable);
+                    PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
             }
             else
             {
                 pendingIntent = PendingIntent.GetActivity(context,
                     0,
                     notificationIntent,
-                    PendingIntentFlags.OneShot);
+                    PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             }
             
 

@@ -52,9 +52,9 @@ namespace BriveRa.Droid.Services
 
             NotificationMessageKind messageKind = (NotificationMessageKind)messageKindNumber;
 
-            // The indexer throws when message-args is missing; that exception escapes this async
-            // void method rather than hitting the catch below.
-            string messageArgsString = data["message-args"];
+            // A missing message-args reads as null, which the deserialisation below rejects, so
+            // the notification is dropped.
+            data.TryGetValue("message-args", out string messageArgsString);
             List<string> messageArgs = null;
             try
             {
@@ -100,8 +100,8 @@ namespace BriveRa.Droid.Services
             }
 
             // A missing request id is only logged; processing goes on and the request lookup gets
-            // the empty id.
-            string requestId = data["request-id"];
+            // no id.
+            data.TryGetValue("request-id", out string requestId);
             if (string.IsNullOrEmpty(requestId))
             {
                 Log.Error("Aucun identifiant de demande Open311 précisé dans la notification.");

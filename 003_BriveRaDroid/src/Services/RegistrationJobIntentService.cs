@@ -45,10 +45,11 @@ namespace BriveRa.Droid.Services
         private const string BundleKeyGoogleProjectNumber = "GoogleProjectNumber";
 
         /// <summary>
-        /// Each run deletes and refetches the FCM token, then registers it with the tenant; any
-        /// failure turns notifications off.
+        /// Each run fetches the FCM token, then registers it with the tenant; any failure turns
+        /// notifications off. The work runs on the job's background thread and waits for each
+        /// step, so the job ends only once the token is registered.
         /// </summary>
-        protected override async void OnHandleWork(Intent intent)
+        protected override void OnHandleWork(Intent intent)
         {
             try
             {
@@ -73,11 +74,9 @@ namespace BriveRa.Droid.Services
                 // Get a registration token for the application
                 Log.Debug("Getting FCM Token...");
 
-                // Deleting first forces Firebase to issue a fresh token, which also triggers
-                // OnNewToken again.
-                await Firebase.Messaging.FirebaseMessaging.Instance.DeleteToken();
-
-                Java.Lang.Object token = await Firebase.Messaging.FirebaseMessaging.Instance.GetToken();
+                // The token is not deleted first: a fresh token triggers OnNewToken, which would
+                // enqueue this work again.
+                Java.Lang.Object token = Android.Gms.Tasks.TasksClass.Await(Firebase.Messaging.FirebaseMessaging.Instance.GetToken());
 
                 Log.Trace("FCM Registration Token successfully retrieved: '{0}'.", token);
 
@@ -87,7 +86,7 @@ namespace BriveRa.Droid.Services
 
                     Log.Info("Registering to notification via PrinetorCloud…");
 
-                    await NotificationManager.Instance.RegisterAsync(tenantId, token.ToString());
+                    NotificationManager.Instance.RegisterAsync(tenantId, token.ToString()).Wait();
 
                     Log.Info("Registration to notification successfully done.");
                 }

@@ -197,7 +197,7 @@ namespace BriveRa.Droid.Utils
             {
                 var pixelAlpha = Color.GetAlphaComponent(pixels[i]);
                 if (pixelAlpha != 0)
-                    pixels[i] = Color.Argb((int)((pixelAlpha * A) / 256f), R, G, B);
+                    pixels[i] = Color.Argb((int)((pixelAlpha * A) / 255f), R, G, B);
             }
 
             // The copy is mutable ARGB_8888, so SetPixels is allowed whatever the source config

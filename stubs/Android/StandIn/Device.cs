@@ -333,8 +333,6 @@ namespace AndroidStandIn
             }
         }
 
-        internal static void DeleteFcmToken() => File.Delete(Path.Combine(DataDirectory, "fcm_token"));
-
         /// <summary>GETs a Google web-API route from <see cref="GoogleApisUrl"/> and parses its JSON.</summary>
         internal static JObject GetGoogleApi(string path, IDictionary<string, string> query)
         {

@@ -122,8 +122,13 @@ namespace BriveRa.Tests.App
             using (var phone = Start())
             {
                 Assert.Contains("googleLoginButton ImageButton", phone.Do("nav navigation_userinformationsfragment"));
-                Assert.Contains("textViewUserNotConnected TextView \"Connectez-vous pour retrouver vos signalements en ligne.\"", phone.Do("nav navigation_requestfragment"));
-                Assert.Contains("user_not_connected TextView \"Connectez-vous pour voir les signalements que vous suivez.\"", phone.Do("tap tabs/1"));
+                var mine = phone.Do("nav navigation_requestfragment");
+                Assert.Contains("textViewUserNotConnected TextView \"Connectez-vous pour retrouver vos signalements en ligne.\"", mine);
+                var followed = phone.Do("tap tabs/1");
+                Assert.Contains("user_not_connected TextView \"Connectez-vous pour voir les signalements que vous suivez.\"", followed);
+                // The empty lists can still be pulled to reload.
+                Assert.Contains("my_requests_swipe_refresh SwipeRefreshLayout\n", mine);
+                Assert.Contains("myrequests_swiperefreshlayout SwipeRefreshLayout\n", followed);
             }
         }
     }

@@ -189,13 +189,20 @@ namespace BriveRa.Tests.App
             using (var phone = OnTheMap())
             {
                 var repository = MainApplication.Current.RequestRepository;
-                // The device's copy of a report the map downloaded, with its map picture as the device keeps one.
-                var copy = Task.Run(() => GeoreportManagerFactory.GetTenantGeoreportManager("brive").GetRequestAsync("BRV-1005")).Result;
-                copy.ScreenshotPath = Path.Combine(_data, "map.png");
-                Task.Run(() => repository.SaveItemAsync(copy, true)).Wait();
+                // The device's copies of reports the map downloaded, with their map picture as the device keeps one.
+                foreach (var id in new[] { "BRV-1005", "BRV-1002" })
+                {
+                    var copy = Task.Run(() => GeoreportManagerFactory.GetTenantGeoreportManager("brive").GetRequestAsync(id)).Result;
+                    copy.ScreenshotPath = Path.Combine(_data, "map.png");
+                    Task.Run(() => repository.SaveItemAsync(copy, true)).Wait();
+                }
+
                 PutStatus("WorkInProgress", "Verbalisations en cours.");
                 try
                 {
+                    // A push that names no report changes nothing and does not stop the app, nor does its snackbar's action.
+                    phone.Do("push message-kind=5 message-args=[\"Stationnement\"]");
+                    Assert.StartsWith("== MainActivity", phone.Do("snackbar"));
                     var push = "push message-kind=5 message-args=[\"Stationnement\"] request-id=BRV-1005";
                     Assert.Contains("snackbar: \"Un de vos signalements a changé.\" [Voir]", phone.Do(push));
                     Assert.Equal(GeoreportRequestStatusDetailedDTO.WorkInProgress, Task.Run(() => repository.FindBy(r => r.ServiceRequestId == "BRV-1005")).Result.DetailedStatus);
@@ -203,6 +210,8 @@ namespace BriveRa.Tests.App
 
                     phone.Do("back");
                     Assert.Equal("(no activity: the app is closed)", phone.Do("back"));
+                    // Another report's notification came first: the newest one's tap opens the newest report.
+                    phone.Do("push message-kind=5 message-args=[\"Éclairage\"] request-id=BRV-1002");
                     Assert.Contains("notification 0: \"BriveRa\" \"Stationnement\"", phone.Do(push));
                     Assert.Contains("label_status_notes TextView \"Verbalisations en cours.\"", phone.Do("notification 0"));
                     Assert.Empty(Device.Crashes);
@@ -222,6 +231,11 @@ namespace BriveRa.Tests.App
                 var screen = phone.Do("link brivera://BRV-1002");
                 Assert.StartsWith("== RequestDetailsActivity", screen);
                 Assert.Contains("labelDescription TextView \"Le lampadaire clignote toute la nuit.\"", screen);
+
+                phone.Do("back");
+                var unknown = phone.Do("link brivera://BRV-9999");
+                Assert.StartsWith("== MainActivity", unknown);
+                Assert.DoesNotContain("crash:", unknown);
             }
         }
     }

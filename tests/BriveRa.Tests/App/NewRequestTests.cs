@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using AndroidHost;
+using BriveRa.Configuration;
 using BriveRa.Tests.Cloud;
 using CityCloud;
 using SQLite;
@@ -78,6 +80,40 @@ namespace BriveRa.Tests.App
         }
 
         [Fact]
+        public void J9_AReportWhoseMapPictureFailed_IsStillKeptOnTheDevice_AndOpensFromMyRequests()
+        {
+            using (var phone = OnTheMap())
+            {
+                // Nothing listens there: the static map of the form cannot be downloaded.
+                ConfigManager.Instance.Config.GoogleApisBaseUrl = "http://127.0.0.1:9";
+                phone.Do("tap target_marker");
+                phone.Do("item listview_service_categories 0");
+                Assert.Contains("snackbar: \"Impossible de charger la carte du lieu.\"", phone.Do("child listview_service_categories 0 0"));
+                foreach (var command in new[] { "type request_description Trou sans carte", "type text_content 8", "item spinner_list 1" })
+                {
+                    phone.Do(command);
+                }
+
+                Assert.Contains("snackbar: \"Votre signalement a bien été envoyé.\" [Voir]", phone.Do("tap sendButton"));
+                phone.Do("nav navigation_requestfragment");
+                var details = phone.Do("item my_requests_recycle_view 1");
+                Assert.Contains("labelDescription TextView \"Trou sans carte\"", details);
+                Assert.DoesNotContain("crash:", details);
+            }
+        }
+
+        [Fact]
+        public void J9_TheCameraWaitsForItsPermission_ThenOpensOnce()
+        {
+            using (var phone = StartOnPotholeForm())
+            {
+                phone.Do("tap buttonAddPhoto");
+                Assert.DoesNotContain("outside: android.media.action.IMAGE_CAPTURE", phone.Do("dialog 0"));
+                Assert.Single(Regex.Matches(phone.Do("dialog positive"), "outside: android.media.action.IMAGE_CAPTURE"));
+            }
+        }
+
+        [Fact]
         public void NewRequest_Mistakes_ShowTheFormsOwnMessage_AndTheFormStays()
         {
             using (var phone = StartOnPotholeForm())
@@ -106,7 +142,9 @@ namespace BriveRa.Tests.App
                 phone.Do("type fieldEmail lou@example");
                 Assert.Contains("snackbar: \"L’adresse e-mail n’est pas valide.\"", phone.Do("type fieldPhone 0555000111"));
 
-                phone.Do("nav navigation_mapfragment");
+                // Leaving the profile asks to save it; the answer comes once the profile has left.
+                Assert.Contains("dialog: \"\" \"Enregistrer vos informations ?\"", phone.Do("nav navigation_mapfragment"));
+                Assert.DoesNotContain("crash:", phone.Do("dialog positive"));
                 phone.Do("tap target_marker");
                 phone.Do("item listview_service_categories 0");
                 var form = phone.Do("child listview_service_categories 0 0");

@@ -244,11 +244,9 @@ namespace BriveRa.Droid.Fragments.MapFragment
                 // identity are removed from the online set below, so no request gets two markers.
                 AddOrUpdateMarkers(updatedRequests, true);
 
-                // ConfigureAwait(false) can resume off the UI thread. The marker calls below then
-                // may not run on the UI thread.
+                // Resumes on the UI thread, where the marker calls below must run.
                 var currentUserRequestsOnlyFlag = await _georeportManager
-                                                .GetCurrentUserRequestsOnlyFlagAsync()
-                                                .ConfigureAwait(false);
+                                                .GetCurrentUserRequestsOnlyFlagAsync();
                 // In "my requests only" mode, the online markers are neither added nor pruned.
                 if (currentUserRequestsOnlyFlag)
                 {
@@ -667,8 +665,9 @@ namespace BriveRa.Droid.Fragments.MapFragment
             try
             {
                 // The geocoding task was started when the target marker was tapped. If it failed
-                // or was cancelled, one new attempt is made at the current centre.
-                var finalAddress = await _reverseGeocodeTask.ConfigureAwait(false);
+                // or was cancelled, one new attempt is made at the current centre. The await
+                // resumes on the UI thread, which reads the map below.
+                var finalAddress = await _reverseGeocodeTask;
                 address = finalAddress.Formatted;
             }
             catch ( Exception e1 )
