@@ -205,7 +205,7 @@ namespace BriveRa.Droid
             }
             else
             {
-                GeocodingManager = new GeocodingManager(new GoogleGecodingService());
+                GeocodingManager = new GeocodingManager(new GoogleGeocodingService());
             }
             // Both repositories share one database connection on "main.db", so their tables must
             // be created in this order before either is used.

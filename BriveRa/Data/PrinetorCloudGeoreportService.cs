@@ -43,7 +43,7 @@ namespace BriveRa.Data
             {
                 urlDomain = ServerBaseDomainProduction;
             }
-            _serverBaseUrl = $"{urlDomain}/{"{0}"}/georeport/v2/";
+            _serverBaseUrl = $"{urlDomain}/{{0}}/georeport/v2/";
             _serverTenantUrl = string.Format(_serverBaseUrl, tenant);
             // Each instance has its own client, so all relative paths below resolve against the
             // tenant set here. Its Accept header is set once here, so concurrent calls never change
@@ -68,20 +68,18 @@ namespace BriveRa.Data
 
             var serverUrl = $"{baseUrlDomain}/georeport/v2/discovery.json";
 
-            var re = new HttpRequestMessage(HttpMethod.Get, serverUrl);
+            var request = new HttpRequestMessage(HttpMethod.Get, serverUrl);
 
             using (var client = new HttpClient())
             {
-                using (var response = await client.SendAsync(re).ConfigureAwait(false))
+                using (var response = await client.SendAsync(request).ConfigureAwait(false))
                 {
                     // A null response counts as a failure here, and so does any non-success
                     // status.
                     if (response?.IsSuccessStatusCode ?? false)
                     {
                         var responsejson = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                        var responseopen311 = JsonConvert.DeserializeObject<GeoreportResponseDiscovery>(responsejson);
-
-                        return responseopen311;
+                        return JsonConvert.DeserializeObject<GeoreportResponseDiscovery>(responsejson);
 
                     }
                     else
@@ -203,7 +201,7 @@ namespace BriveRa.Data
 
             path.SetQueryParam("extensions", "true", NullValueHandling.Remove);
 
-            var repository = GeoreportManagerFactory.GetTenantGeoreportManager(request.tenant);
+            var manager = GeoreportManagerFactory.GetTenantGeoreportManager(request.tenant);
 
             #region Load open and closed requests
 
@@ -215,9 +213,9 @@ namespace BriveRa.Data
                 .SetQueryParam("status", GeoreportRequestStatus.closed.ToString(), NullValueHandling.Remove)
                 .SetQueryParam("extensions", "true", NullValueHandling.Remove);
 
-            // The repository decides how long closed reports stay visible. When it has no value,
+            // The tenant's manager decides how long closed reports stay visible. When it has no value,
             // null falls back to 30 days.
-            int days = await repository.GetClosedRequestDisplayDurationTenantAsync().ConfigureAwait(false) ?? 30;
+            int days = await manager.GetClosedRequestDisplayDurationTenantAsync().ConfigureAwait(false) ?? 30;
             // The window starts at local midnight, then is converted to UTC. For days = 30 that is
             // today 00:00 local minus 30 days, sent in round-trip "o" format.
             var appsStartDate = DateTime.Today.AddDays(-days).ToUniversalTime();

@@ -130,7 +130,7 @@ namespace BriveRa.Data
 
             var uriPlusTenant = string.Format(ServerBaseUrl, request.tenant);
             var urlTagRequest = $"{request.installation_id}/tags";
-            var tagRequestInRequest = Path.Combine(uriPlusTenant, urlTagRequest);
+            var urlForTenantTags = Path.Combine(uriPlusTenant, urlTagRequest);
 
             // Create the json
             var serializedRequest = JsonConvert.SerializeObject(request);
@@ -140,7 +140,7 @@ namespace BriveRa.Data
                 using (var jsonContent = new StringContent(serializedRequest, Encoding.UTF8, "application/json"))
                 {
                     // Use HTTP PUT to update (update the tag subscription)
-                    using (var response = await client.PutAsync(tagRequestInRequest, jsonContent).ConfigureAwait(false))
+                    using (var response = await client.PutAsync(urlForTenantTags, jsonContent).ConfigureAwait(false))
                     {
                         if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.NoContent)
                         {

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace BriveRa.Exceptions
 {
 	/// <summary>
-	/// Exception concernant Open311 et Geoeport.
+	/// Exception concernant Open311 et Georeport.
 	/// </summary>
 	[SuppressMessage("ReSharper", "StyleCop.SA1649")]
 	public class GeoreportException : Exception

@@ -11,7 +11,7 @@ using BriveRa.Models.Orm;
 namespace BriveRa.Extensions
 {
 	/// <summary>
-	/// Extensions concernant les types Open311 et Geoeport.
+	/// Extensions concernant les types Open311 et Georeport.
 	/// </summary>
 	public static class GeoreportConversionExtensions
 	{
@@ -79,7 +79,7 @@ namespace BriveRa.Extensions
 			return new Open311ServiceAttributeDefinition
 			{
 				Code = attribute.code,
-				Datatype = Open311ServiceAttributeType(attribute.datatype),
+				Datatype = attribute.datatype.ToOpen311ServiceAttributeType(),
 				DatatypeDescription = attribute.datatype_description,
 				Description = attribute.description,
 				Order = attribute.order,
@@ -94,22 +94,22 @@ namespace BriveRa.Extensions
 		/// </summary>
 		/// <param name="type">Valeur à convertir.</param>
 		/// <returns>Valeur convertie en Open311ServiceAttributeType.</returns>
-		public static Open311ServiceAttributeType Open311ServiceAttributeType(this GeoreportAttributeType type)
+		public static Open311ServiceAttributeType ToOpen311ServiceAttributeType(this GeoreportAttributeType type)
 		{
 			switch (type)
 			{
 				case GeoreportAttributeType.String:
-					return Models.Open311ServiceAttributeType.String;
+					return Open311ServiceAttributeType.String;
 				case GeoreportAttributeType.number:
-					return Models.Open311ServiceAttributeType.Number;
+					return Open311ServiceAttributeType.Number;
 				case GeoreportAttributeType.datetime:
-					return Models.Open311ServiceAttributeType.Datetime;
+					return Open311ServiceAttributeType.Datetime;
 				case GeoreportAttributeType.text:
-					return Models.Open311ServiceAttributeType.Text;
+					return Open311ServiceAttributeType.Text;
 				case GeoreportAttributeType.singlevaluelist:
-					return Models.Open311ServiceAttributeType.Singlevaluelist;
+					return Open311ServiceAttributeType.Singlevaluelist;
 				case GeoreportAttributeType.multivaluelist:
-					return Models.Open311ServiceAttributeType.Multivaluelist;
+					return Open311ServiceAttributeType.Multivaluelist;
 				default:
 					// Any new GeoreportAttributeType member must be added here, or converting it
 					// will throw.

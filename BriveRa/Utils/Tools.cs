@@ -46,9 +46,9 @@ namespace BriveRa.Utils
         public static double KilometersToLatitudeDegrees(double kilometers)
         {
             var earthRadius = 3960.0; // in miles
-            var degreesToRadians = 180.0 / System.Math.PI;
+            var radiansToDegrees = 180.0 / System.Math.PI;
 
-            return kilometers / 1.60934 / earthRadius * degreesToRadians;
+            return kilometers / 1.60934 / earthRadius * radiansToDegrees;
         }
 
         /// <summary>
@@ -59,12 +59,12 @@ namespace BriveRa.Utils
         public static double KilometersToLongitudeDegrees(double kilometers, double atLatitude)
         {
             var earthRadius = 3960.0; // in miles
-            var degreesToRadians = 180.0 / System.Math.PI;
-            var radiansToDegrees = System.Math.PI / 180.0;
-            var radiansAtLatitude = atLatitude * radiansToDegrees;
+            var radiansToDegrees = 180.0 / System.Math.PI;
+            var degreesToRadians = System.Math.PI / 180.0;
+            var radiansAtLatitude = atLatitude * degreesToRadians;
             var radiusAtLatitude = earthRadius * System.Math.Cos(radiansAtLatitude);
 
-            return kilometers / 1.60934 / radiusAtLatitude * degreesToRadians;
+            return kilometers / 1.60934 / radiusAtLatitude * radiansToDegrees;
         }
 
         /// <summary>

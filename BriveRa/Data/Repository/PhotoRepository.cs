@@ -3,7 +3,7 @@ using BriveRa.Models.Orm;
 namespace BriveRa.Data.Repository
 {
     /// <summary>
-    /// The local photos of the stored reports (table "Photos"). The last one built is Instance.
+    /// The local photos of the stored reports (table "Photos").
     /// </summary>
     public class PhotoRepository : Repository<Photo>
     {

@@ -36,7 +36,7 @@ namespace BriveRa.Models.Geo
         {
             // Uses the overloaded == operator, so a null argument yields false without recursing
             // into this method.
-            if (other == default(GeoCoordinate))
+            if (other == null)
                 return false;
 
             // Exact double comparison: values that differ only by rounding are not equal.
@@ -56,7 +56,7 @@ namespace BriveRa.Models.Geo
                 return false;
 
             GeoCoordinate geoCoordinate = obj as GeoCoordinate;
-            if (geoCoordinate == default(GeoCoordinate))
+            if (geoCoordinate == null)
                 return false;
 
             return Equals(geoCoordinate);

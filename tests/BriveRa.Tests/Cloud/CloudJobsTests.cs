@@ -231,7 +231,7 @@ namespace BriveRa.Tests.Cloud
         [Fact]
         public async Task Geocoding_SuggestsAddressesAndFindsTheNearestOne()
         {
-            var geocoding = new GeocodingManager(new GoogleGecodingService());
+            var geocoding = new GeocodingManager(new GoogleGeocodingService());
             var suggestion = (await geocoding.SuggestAddresses("avenue de par")).Suggestions.First();
             Assert.Equal(("12", "Avenue de Paris", "Brive-la-Gaillarde", "19100", "FR"),
                 (suggestion.HouseNumber, suggestion.Road, suggestion.City, suggestion.Postcode, suggestion.CountryCode));

@@ -13,7 +13,7 @@ namespace BriveRa.Data
     /// <summary>
     /// Geocoder over Google's geocoding web API, for devices without a platform geocoder.
     /// </summary>
-    public class GoogleGecodingService : IGeocodingService
+    public class GoogleGeocodingService : IGeocodingService
     {
         private static readonly HttpClient Client = new HttpClient();
 
