@@ -8,7 +8,6 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
-using JUsing = BriveRa.Common.Properties;
 using BriveRa.Configuration;
 using NLog;
 

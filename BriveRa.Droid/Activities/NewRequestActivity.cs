@@ -273,10 +273,9 @@ namespace BriveRa.Droid.Activities
                                 else
                                 {
                                     List<string> paths = await savePhoto;
-                                    GeoreportRequest request = newRequest;
                                     string mapPath = await savePhotoMap;
-                                    request.ScreenshotPath = mapPath;
-                                    await MainApplication.Current.RequestRepository.SaveItemAsync(request, false);
+                                    newRequest.ScreenshotPath = mapPath;
+                                    await MainApplication.Current.RequestRepository.SaveItemAsync(newRequest, false);
 
                                     // Every photo, including the map snapshot, is linked to the
                                     // server's request id so it can be found later with the
@@ -289,7 +288,7 @@ namespace BriveRa.Droid.Activities
                                         await MainApplication.Current.PhotoRepository.SaveItemAsync(photoMap, true);
                                     }
 
-                                    new NotificationService(this).SendNotificationSuccessOfRequest(request);
+                                    new NotificationService(this).SendNotificationSuccessOfRequest(newRequest);
                                 }
                             }).ConfigureAwait(false);
                         }
@@ -429,7 +428,7 @@ namespace BriveRa.Droid.Activities
                             fieldTitle.Text = fieldTitle.Text + $" ({mandatory})";
                         }
 
-                        TextView textDate = ((TextView)field.FindViewById<TextView>(Resource.Id.textsetDate));
+                        TextView textDate = field.FindViewById<TextView>(Resource.Id.textsetDate);
 
                         DateTime today = DateTime.Now;
 
@@ -664,14 +663,13 @@ namespace BriveRa.Droid.Activities
                         break;
 
                     case Open311ServiceAttributeType.List:
-                        LinearLayout contentView = ((LinearLayout)view);
                         Spinner spinnerView = view.FindViewById<Spinner>(Resource.Id.spinner_list);
                         Open311ServiceAttributeValue value1 = (((Android.Widget.BaseAdapter<Open311ServiceAttributeValue>)spinnerView.Adapter))[spinnerView.SelectedItemPosition];
 
                         // A list attribute counts as empty when the selected entry carries this
                         // fixed key; any other selection is sent as its key. Required lists then
                         // fail the check below.
-                        if (value1.Key == "a1ffca35-4994-4ff1-bbf3-d3174db42aa6")
+                        if (value1.Key == AttributeSpinnerAdapter.NoAttributeSelectedKey)
                             isAttributeEmpty = true;
                         else
                             _request.attributes.Add(new KeyValuePair<string, string>(attributeDefinition.Code, value1.Key));
@@ -773,7 +771,7 @@ namespace BriveRa.Droid.Activities
                     // A JPEG of one MiB (1048576 bytes) or more is redone at half the width and
                     // height, e.g. 1280x1024, then 640x512, then 320x256, until it fits. Each
                     // retry decodes the source again from the URI.
-                    if ((int)stream.Length >= oneMegaOctet)
+                    if (stream.Length >= oneMegaOctet)
                     {
                         // Blocking on .Result here runs inside the continuation, so each halving
                         // waits for the next one before this stream is read.

@@ -212,7 +212,7 @@ namespace BriveRa.Droid.Activities
                 
                 int screenHeight = Tools.ToPixel(216.0f);
 
-                GeoCoordinate location = new GeoCoordinate((double)_request.Latitude, (double)_request.Longitude);
+                GeoCoordinate location = new GeoCoordinate(_request.Latitude, _request.Longitude);
                 try
                 {
                     // Remote requests have no saved screenshot, so a static map at zoom 17 is

@@ -109,7 +109,7 @@ namespace BriveRa.Droid.Activities
         {
             _snack?.Dismiss();
 
-            if (e.Text.ToString().Length == 5)
+            if (e.Text.ToString().Length == MultiTenantsManager.TenantCodeLength)
             {
                 var code = e.Text.ToString().ToUpperInvariant();
                 Log.Info(Tag, "Code du tenant = " + code + ".");
@@ -193,12 +193,11 @@ namespace BriveRa.Droid.Activities
             RequestRepository requestRepository = MainApplication.Current.RequestRepository;
             PhotoRepository photoRepository = MainApplication.Current.PhotoRepository;
 
-            (bool, string) t = await MultiTenantsManager.TryFindCurrentTenantAsync(requestRepository);
-            (bool found, string tenant) = t;
+            (bool found, string tenant) = await MultiTenantsManager.TryFindCurrentTenantAsync(requestRepository);
 
             // Local data is cleared only when a tenant was found locally and it differs from the
             // new one. When none is found, nothing is cleared.
-            if (true == found && _tenant != tenant)
+            if (found && _tenant != tenant)
             {
                 Log.Info(Tag, "Le tenant local est différent du nouveau tenant.");
                 Log.Info(Tag, "Désabonnement de toutes les demandes…");

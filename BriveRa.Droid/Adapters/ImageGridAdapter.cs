@@ -89,9 +89,9 @@ namespace BriveRa.Droid.Adapters
         }
 
         /// <summary>
-        /// The literal 4 matches MaxCellNumber's default; the count shown is capped there.
+        /// The count shown is capped at MaxCellNumber.
         /// </summary>
-        public override int Count => _photos.Count <= MaxCellNumber ? _photos.Count : 4;
+        public override int Count => _photos.Count <= MaxCellNumber ? _photos.Count : MaxCellNumber;
 
         public override Photo this[int position] => _photos[position];
 

@@ -23,7 +23,7 @@ namespace BriveRa.Droid.Data
         public SqliteAndroid(string databaseName)
         {
             // get database pathbase
-            string pathbase = ((Android.Content.Context)MainApplication.Current).FilesDir.Path;
+            string pathbase = MainApplication.Current.FilesDir.Path;
             // build full path of database
             var path = Path.Combine(pathbase, databaseName);
             try

@@ -191,7 +191,7 @@ namespace BriveRa.Droid.Fragments
                     {
                         Log.Error("Could retrieve the user infos from google. Access was probably denied, is the ClientID valid ?");
                         Log.Error(result.Status.StatusMessage ?? result.Status.StatusCode.ToString());
-                        Snackbar.Make(_baseMenu, Resource.String.AUTHENTICATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                        Snackbar.Make(_baseMenu, Resource.String.AUTHENTICATION_FAILED, Snackbar.LengthLong).Show();
                     }
                 }
                 catch (System.Exception ex)
@@ -276,7 +276,7 @@ namespace BriveRa.Droid.Fragments
             // Do not display snackbar when user cancel permission request
             if (message != "OAuth Error = Permissions+error")
             {
-                Snackbar.Make(_baseMenu, Resource.String.AUTHENTICATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                Snackbar.Make(_baseMenu, Resource.String.AUTHENTICATION_FAILED, Snackbar.LengthLong).Show();
             }
         }
 
@@ -345,7 +345,7 @@ namespace BriveRa.Droid.Fragments
                 // so the names and phone are not saved either.
                 if (!string.IsNullOrWhiteSpace(email) && !Validator.IsEmailValid(email))
                 {
-                    Snackbar.Make(_baseMenu, Resource.String.EMAIL_BAD_FORMAT, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                    Snackbar.Make(_baseMenu, Resource.String.EMAIL_BAD_FORMAT, Snackbar.LengthLong).Show();
                 }
                 else
                 {
@@ -353,7 +353,7 @@ namespace BriveRa.Droid.Fragments
                     // the failure be reported here.
                     if (!editor.Commit())
                     {
-                        Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                        Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, Snackbar.LengthLong).Show();
                     }
                 }
             });
@@ -381,7 +381,7 @@ namespace BriveRa.Droid.Fragments
 
             if (!editor.Commit())
             {
-                Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, Snackbar.LengthLong).Show();
             }
         }
 
@@ -400,7 +400,7 @@ namespace BriveRa.Droid.Fragments
 
             if (!editor.Commit())
             {
-                Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, Snackbar.LengthLong).Show();
             }
         }
 
@@ -422,7 +422,7 @@ namespace BriveRa.Droid.Fragments
 
             if (!string.IsNullOrWhiteSpace(email) && !Validator.IsEmailValid(email))
             {
-                Snackbar.Make(_baseMenu, Resource.String.EMAIL_BAD_FORMAT, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                Snackbar.Make(_baseMenu, Resource.String.EMAIL_BAD_FORMAT, Snackbar.LengthLong).Show();
                 // Focus returns to the e-mail field so the user corrects it. The invalid value
                 // stays in the field but is never committed, and the stored e-mail keeps its
                 // previous value.
@@ -433,7 +433,7 @@ namespace BriveRa.Droid.Fragments
             {
                 if (!editor.Commit())
                 {
-                    Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                    Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, Snackbar.LengthLong).Show();
                 }
             }
         }
@@ -456,7 +456,7 @@ namespace BriveRa.Droid.Fragments
 
             if (!editor.Commit())
             {
-                Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                Snackbar.Make(_baseMenu, Resource.String.SAVED_USER_INFORMATION_FAILED, Snackbar.LengthLong).Show();
             }
         }
 
@@ -607,8 +607,7 @@ namespace BriveRa.Droid.Fragments
         /// </summary>
         private async Task<Bitmap> GetImageBitmapFromUrl(string url)
         {
-            Bitmap imageBitmap = null;
-            imageBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.account_grey);
+            Bitmap imageBitmap = BitmapFactory.DecodeResource(Resources, Resource.Drawable.account_grey);
 
             try
             {
@@ -624,7 +623,7 @@ namespace BriveRa.Droid.Fragments
             }
             catch (System.Exception)
             {
-                Snackbar.Make(_baseMenu, Resource.String.TEXT_MESSAGE_USER_PICTURE_FAILED, (int)Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                Snackbar.Make(_baseMenu, Resource.String.TEXT_MESSAGE_USER_PICTURE_FAILED, Snackbar.LengthLong).Show();
             }
 
             return imageBitmap;

@@ -124,8 +124,7 @@ namespace BriveRa.Droid.Utils
         public static float SpToPixel(float sp)
         {
             float scaledDensity = Resources.System.DisplayMetrics.ScaledDensity;
-            var px = sp * scaledDensity;
-            return px;
+            return sp * scaledDensity;
         }
 
         /// <summary>
@@ -154,7 +153,7 @@ namespace BriveRa.Droid.Utils
             int bottom = (map.Height + size) / 2;
             RectF oval = new RectF(left, top, right, bottom);
 
-            int colorId = isRequestLocale ? Resource.Color.cerise : 2131099703;
+            int colorId = isRequestLocale ? Resource.Color.cerise : Resource.Color.markerOnlinePrimaryColor;
 
             Color paintColor = new Color(ContextCompat.GetColor(context, colorId));
             Paint paint = new Paint();
@@ -169,7 +168,6 @@ namespace BriveRa.Droid.Utils
             top = (map.Height - size) / 2;
             right = (map.Width + size) / 2;
             bottom = (map.Height + size) / 2;
-            Rect rect = new Rect(left, top, right, bottom);
             Bitmap resizeIcon = Bitmap.CreateScaledBitmap(icon, size, size, false);
             canvas.DrawBitmap(resizeIcon, left, top, paint);
 

@@ -59,14 +59,12 @@ using BriveRa.Droid.Models.Markers;
 using BriveRa.Droid.Activities;
 using BriveRa.Droid.Extensions;
 using Android.Graphics.Drawables;
-using Android.Locations;
 using Android.Gms.Extensions;
 using Newtonsoft.Json;
 using BriveRa.Droid.Controllers;
 using Location = Android.Locations.Location;
 using Address = BriveRa.Models.Address;
 using LocationRequest = Android.Gms.Location.LocationRequest;
-using Google.Android.Material.AppBar;
 using BriveRa.Droid.Services;
 using Android.Webkit;
 
@@ -196,8 +194,8 @@ namespace BriveRa.Droid.Fragments.MapFragment
         /// The map opens on the configured city hall position before any user location is known.
         /// </summary>
         public readonly LatLng FallbackPosition = new LatLng(
-            (double)ConfigManager.Instance.Config.CityHallLatitude,
-            (double)ConfigManager.Instance.Config.CityHallLongitude);
+            ConfigManager.Instance.Config.CityHallLatitude,
+            ConfigManager.Instance.Config.CityHallLongitude);
 
         /// <summary>
         /// Below this zoom, request markers are removed from the map. OnRequestDownloadSucceeded
@@ -338,7 +336,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
 
         /// <summary>
         /// Adds one marker per request not yet shown. For a request already shown, only the request
-        /// object is swapped, and the icon changes only when the status becomes _2.
+        /// object is swapped, and the icon changes only when the status becomes WorkInProgress.
         /// </summary>
         private void AddOrUpdateMarkers(IEnumerable<GeoreportRequest> requests, bool isLocal)
         {
@@ -348,12 +346,12 @@ namespace BriveRa.Droid.Fragments.MapFragment
                 var alreadyOpenedMarker = _mapMarkers.FirstOrDefault(m => ( m.RequestId == request.ServiceRequestId ));
                 if (alreadyOpenedMarker == null)
                 {
-                    // Status _2 selects the primary colour. Every other status uses the secondary
+                    // WorkInProgress selects the primary colour. Every other status uses the secondary
                     // colour.
-                    bool colorPrimary = request.DetailedStatus == GeoreportRequestStatusDetailedDTO._2;
+                    bool colorPrimary = request.DetailedStatus == GeoreportRequestStatusDetailedDTO.WorkInProgress;
                     Bitmap markerIcon = GetMarkerIcon(request.Icon, isLocal, colorPrimary);
                     var markerOptions = new MarkerOptions()
-                        .SetPosition(new LatLng((double)request.Latitude, (double)request.Longitude)) // position
+                        .SetPosition(new LatLng(request.Latitude, request.Longitude)) // position
                         .SetTitle(request.ServiceName) // titre
                         .SetSnippet(request.Description) // description
                         .SetIcon(BitmapDescriptorFactory.FromBitmap(markerIcon)) // icone
@@ -373,10 +371,10 @@ namespace BriveRa.Droid.Fragments.MapFragment
                 }
                 else
                 {
-                    // Only the change into status _2 repaints the icon. A marker already drawn in
-                    // the primary colour keeps it, even if the status later leaves _2.
-                    if ( request.DetailedStatus == GeoreportRequestStatusDetailedDTO._2
-                         && alreadyOpenedMarker.Request.DetailedStatus != GeoreportRequestStatusDetailedDTO._2)
+                    // Only the change into WorkInProgress repaints the icon. A marker already drawn in
+                    // the primary colour keeps it, even if the status later leaves WorkInProgress.
+                    if ( request.DetailedStatus == GeoreportRequestStatusDetailedDTO.WorkInProgress
+                         && alreadyOpenedMarker.Request.DetailedStatus != GeoreportRequestStatusDetailedDTO.WorkInProgress)
                     {
                         Bitmap markerIcon = GetMarkerIcon(request.Icon, isLocal, true);
                         alreadyOpenedMarker.Marker.SetIcon(BitmapDescriptorFactory.FromBitmap(markerIcon));
@@ -453,7 +451,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
                             .FindBy(r => r.ServiceRequestId == requestId);
 
                         var marker = _map.AddMarker(new MarkerOptions()
-                            .SetPosition(new LatLng((double)createdRequest.Latitude, (double)createdRequest.Longitude)) // position
+                            .SetPosition(new LatLng(createdRequest.Latitude, createdRequest.Longitude)) // position
                             .SetTitle(createdRequest.ServiceName) // titre
                             .SetSnippet(createdRequest.Description) // description
                             .SetIcon(BitmapDescriptorFactory.FromBitmap(GetMarkerIcon(createdRequest.Icon, true, false))) // icone
@@ -463,7 +461,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
                     else
                     {
                         Snackbar.Make(_baseMenu, Resources.GetString(Resource.String.request_created),
-                                                  (int)ToastLength.Short).Show();
+                                                  Snackbar.LengthLong).Show();
                     }
                 }
             }
@@ -687,7 +685,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
                     Log.Error(e2, "Deuxième échec du reverse gecoding. Abandon.");
                     _snackbar = Snackbar
                                  .Make(_baseMenu, Resources.GetString(Resource.String.unable_to_retrieve_current_position),
-                                       (int)ToastLength.Short);
+                                       Snackbar.LengthLong);
                     _snackbar.Show();
                     // After a second failure, no report is started.
                     return;
@@ -815,7 +813,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
                     {
                         Snackbar snackbar = Snackbar.Make(_baseMenu,
                                                       Resources.GetString(Resource.String.network_error),
-                                                      (int)ToastLength.Short);
+                                                      Snackbar.LengthLong);
                         _snackbar = snackbar;
                         _snackbar.Show();
                         _addressBar.Visibility = ViewStates.Visible;
@@ -985,7 +983,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
             var intent = new Intent(Context, typeof(RequestDetailsActivity));
             intent.PutExtra(RequestDetailsActivity.BundleKeyRequestId, requestId);
             Snackbar snackbar = Snackbar.Make(_baseMenu, Resources.GetString(Resource.String.request_created),
-                                              (int)ToastLength.Short);
+                                              Snackbar.LengthLong);
             snackbar.SetAction(Resources.GetString(Resource.String.view),
                                v => { StartActivity(intent); });
             snackbar.Show();
