@@ -18,7 +18,7 @@ namespace BriveRa.Droid
     public class CategoriesExpandableListViewAdapter : BaseExpandableListAdapter
     {
         readonly Context Context;
-        readonly Dictionary<string, int> _iconsResourceById;
+        readonly Dictionary<string, int> _drawableIdByIconName;
 
         public List<Open311Category> Categories { get; internal set; }
 
@@ -32,7 +32,7 @@ namespace BriveRa.Droid
         {
             Categories = new List<Open311Category>();
             Context = newContext;
-            _iconsResourceById = MainApplication.Current.DrawableIdByIconName;
+            _drawableIdByIconName = MainApplication.Current.DrawableIdByIconName;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace BriveRa.Droid
         {
             Categories = new List<Open311Category>();
             Context = newContext;
-            _iconsResourceById = MainApplication.Current.DrawableIdByIconName;
+            _drawableIdByIconName = MainApplication.Current.DrawableIdByIconName;
             // A null list leaves the adapter empty instead of throwing.
             if (categories != null)
             {
@@ -105,7 +105,7 @@ namespace BriveRa.Droid
                 var icon = categorie.Icon;
                 // No fallback is applied: an icon name missing from the table throws instead of
                 // using FallbackIcon.
-                var resource = _iconsResourceById[icon];
+                var resource = _drawableIdByIconName[icon];
 
                 ImageView groupImageView = item.FindViewById<ImageView>(Resource.Id.groupIcon);
                 groupImageView.SetImageResource(resource);

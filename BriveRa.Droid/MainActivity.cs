@@ -105,18 +105,18 @@ namespace BriveRa.Droid
                 if (!Intent.Flags.HasFlag(ActivityFlags.LaunchedFromHistory))
                 {
                     var requestId = Intent.GetStringExtra(RequestDetailsActivity.BundleKeyRequestId);
-                    var request = Intent.GetBooleanExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, false);
+                    var isRequestLocal = Intent.GetBooleanExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, false);
                     if (requestId != null)
                     {
                         // If both an extra and a link authority are present, two details screens
                         // are started.
-                        ShowIncomingRequestDetails(requestId, request);
+                        ShowIncomingRequestDetails(requestId, isRequestLocal);
                     }
 
                     if (Intent.Data?.EncodedAuthority != null)
                     {
                         Log.Info(Tag, "On lance cette Activity depuis un lien externe => affichage du détail d'une demande");
-                        ShowIncomingRequestDetails(Intent.Data.EncodedAuthority, request);
+                        ShowIncomingRequestDetails(Intent.Data.EncodedAuthority, isRequestLocal);
                     }
                 }
             }
@@ -208,7 +208,7 @@ namespace BriveRa.Droid
         async void ShowIncomingRequestDetails(string requestId, bool isRequestLocal)
         {
             var requestDetailsIntent = new Intent(this, typeof(RequestDetailsActivity));
-            requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, isRequestLocal);
+            requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, isRequestLocal);
 
             // Local requests are loaded by id in the details screen; remote ones are fetched here
             // and passed as JSON.

@@ -142,8 +142,8 @@ namespace BriveRa.Droid
 
         public readonly string DeviceAndroidId;
 
-        public MainApplication(IntPtr handle, JniHandleOwnership transer)
-              : base(handle, transer)
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer)
+              : base(handle, transfer)
         {
             // Current is set in the constructor so that code running before OnCreate, such as
             // adapters reading the icon tables, can reach this instance.
@@ -303,8 +303,8 @@ namespace BriveRa.Droid
         {
             // The action is prefixed with the package name so it is unique to this app, for
             // example "com.example.app.BROADCAST_NOTIFICATION".
-            string intendAction = ApplicationContext.PackageName + ".BROADCAST_NOTIFICATION";
-            BroadcastNotificationFilter = new IntentFilter(intendAction);
+            string intentAction = ApplicationContext.PackageName + ".BROADCAST_NOTIFICATION";
+            BroadcastNotificationFilter = new IntentFilter(intentAction);
             BackgroundNotificationBroadcastReceiver = new BackgroundNotificationBroadcastReceiver();
             ForegroundNotificationBroadcastReceiver = new ForegroundNotificationBroadcastReceiver();
         }

@@ -42,7 +42,7 @@ namespace BriveRa.Droid.Activities
                 Intent intent = new Intent(this, typeof(ReadTosActivity));
                 StartActivity(intent);
             };
-            buttonAccept.Click += op;
+            buttonAccept.Click += OnAcceptButtonClicked;
             
         }
         /// <summary>
@@ -50,7 +50,7 @@ namespace BriveRa.Droid.Activities
         /// accepted version. It then forwards to MainActivity whatever request or link opened this
         /// screen.
         /// </summary>
-        void op(object o, System.EventArgs e)
+        void OnAcceptButtonClicked(object o, System.EventArgs e)
 		{
             string preferencesFileName = Resources.GetString(Resource.String.preferences_shared_file_name);
             var sharedPreferences = GetSharedPreferences(preferencesFileName, FileCreationMode.Private);
@@ -60,7 +60,7 @@ namespace BriveRa.Droid.Activities
 
             var requestId = Intent.GetStringExtra(RequestDetailsActivity.BundleKeyRequestId);
             // When the extra is absent the request is treated as local.
-            var isRequestLocal = Intent.GetBooleanExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, true);
+            var isRequestLocal = Intent.GetBooleanExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, true);
             Intent intent = new Intent(this, typeof(MainActivity));
             // Reuses an existing MainActivity and removes the activities above it instead of
             // stacking a new one.
@@ -79,7 +79,7 @@ namespace BriveRa.Droid.Activities
                 else
                 {
                     intent.PutExtra(RequestDetailsActivity.BundleKeyRequestId, requestId);
-                    intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, isRequestLocal);
+                    intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, isRequestLocal);
                 }
             }
 

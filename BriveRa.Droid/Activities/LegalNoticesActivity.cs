@@ -9,7 +9,7 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
-using JUsing = BriveRa.Common.Properties;
+using CommonProperties = BriveRa.Common.Properties;
 using BriveRa.Configuration;
 
 namespace BriveRa.Droid.Activities
@@ -59,7 +59,7 @@ namespace BriveRa.Droid.Activities
                     // The terms and privacy HTML are format strings with {0} as the city name and
                     // {1} as the DPO e-mail. Any literal brace in the HTML must be doubled, or
                     // string.Format throws a FormatException.
-                    var tosContent = JUsing.Resources.TermsOfServiceHtmlContent;
+                    var tosContent = CommonProperties.Resources.TermsOfServiceHtmlContent;
                     var tosCity = ConfigManager.Instance.Config.CityName;
                     var tosDpoEmail = ConfigManager.Instance.Config.DpoEmail;
                     var tosMsg = string.Format(tosContent, tosCity, tosDpoEmail);
@@ -67,7 +67,7 @@ namespace BriveRa.Droid.Activities
                     break;
                 case Resource.Id.tableRowPrivacyPolicy:
                     intent.PutExtra(GenericWebviewActivity.BundleKeyTitle, GetString(Resource.String.privacy_policy));
-                    var privacyContent = JUsing.Resources.PrivacyPolicyHtmlContent;
+                    var privacyContent = CommonProperties.Resources.PrivacyPolicyHtmlContent;
                     var privacyCity = ConfigManager.Instance.Config.CityName;
                     var privacyDpoEmail = ConfigManager.Instance.Config.DpoEmail;
                     var privacyMsg = string.Format(privacyContent, privacyCity, privacyDpoEmail);

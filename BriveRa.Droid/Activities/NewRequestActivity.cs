@@ -67,7 +67,7 @@ namespace BriveRa.Droid.Activities
         private LinearLayout _layoutFields;
         private FloatingActionButton _sendButton;
         private CoordinatorLayout _coordinator;
-        private Dictionary<string, View> _specificfieldViews;
+        private Dictionary<string, View> _specificFieldViews;
         private Open311Service _service;
         private ProgressDialog _progressDialog;
         private GeoreportRequestServicePost _request;
@@ -87,7 +87,7 @@ namespace BriveRa.Droid.Activities
 
             _request = new GeoreportRequestServicePost();
             _attributes = new Dictionary<string, object>();
-            _specificfieldViews = new Dictionary<string, View>();
+            _specificFieldViews = new Dictionary<string, View>();
             _photos = new List<byte[]>();
 
             SetContentView(Resource.Layout.activity_new_request);
@@ -242,9 +242,9 @@ namespace BriveRa.Droid.Activities
                     // back through RunOnUiThread.
                     RunOnUiThread(() => _progressDialog = ProgressDialog.Show(this, null, GetString(Resource.String.sending_request)));
 
-                    GeoreportManager _geoReportManager = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant);
+                    GeoreportManager georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(_tenant);
 
-                    _geoReportManager.PostRequest(_request, _photos).ContinueWith((Task<GeoreportResponseServicePostRequest> t) =>
+                    georeportManager.PostRequest(_request, _photos).ContinueWith((Task<GeoreportResponseServicePostRequest> t) =>
                     {
                         RunOnUiThread(() => _progressDialog.Dismiss());
 
@@ -472,7 +472,7 @@ namespace BriveRa.Droid.Activities
                 {
                     // Field views are keyed by attribute code; BuildRequest reads them back
                     // through this map.
-                    _specificfieldViews.Add(attribute.Code, field);
+                    _specificFieldViews.Add(attribute.Code, field);
                     LinearLayout.LayoutParams layout = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
                     layout.LeftMargin = Tools.ToPixel(56);
                     layout.TopMargin = Tools.ToPixel(16);
@@ -614,13 +614,13 @@ namespace BriveRa.Droid.Activities
             // append the attributes twice.
             _request.attributes.Clear();
 
-            foreach (var fieldView in _specificfieldViews)
+            foreach (var fieldView in _specificFieldViews)
             {
                 string code = fieldView.Key;
                 View view = fieldView.Value;
 
                 // Single throws if the service lists two attributes with the same code or none;
-                // the Add on _specificfieldViews already throws on a duplicate code while the form
+                // the Add on _specificFieldViews already throws on a duplicate code while the form
                 // is built.
                 Open311ServiceAttributeDefinition attributeDefinition = _service.Attributes.Single(a => a.Code == code);
 
@@ -664,15 +664,15 @@ namespace BriveRa.Droid.Activities
 
                     case Open311ServiceAttributeType.List:
                         Spinner spinnerView = view.FindViewById<Spinner>(Resource.Id.spinner_list);
-                        Open311ServiceAttributeValue value1 = (((Android.Widget.BaseAdapter<Open311ServiceAttributeValue>)spinnerView.Adapter))[spinnerView.SelectedItemPosition];
+                        Open311ServiceAttributeValue selectedValue = (((Android.Widget.BaseAdapter<Open311ServiceAttributeValue>)spinnerView.Adapter))[spinnerView.SelectedItemPosition];
 
                         // A list attribute counts as empty when the selected entry carries this
                         // fixed key; any other selection is sent as its key. Required lists then
                         // fail the check below.
-                        if (value1.Key == AttributeSpinnerAdapter.NoAttributeSelectedKey)
+                        if (selectedValue.Key == AttributeSpinnerAdapter.NoAttributeSelectedKey)
                             isAttributeEmpty = true;
                         else
-                            _request.attributes.Add(new KeyValuePair<string, string>(attributeDefinition.Code, value1.Key));
+                            _request.attributes.Add(new KeyValuePair<string, string>(attributeDefinition.Code, selectedValue.Key));
                         break;
                 }
 
@@ -686,22 +686,22 @@ namespace BriveRa.Droid.Activities
 
             #region Photos
 
-            List<Task<byte[]>> compresTasks = new List<Task<byte[]>>();
+            List<Task<byte[]>> compressTasks = new List<Task<byte[]>>();
             List<byte[]> photosBytes = new List<byte[]>();
 
             foreach (Android.Net.Uri item in _photoSelector.PhotoUris)
             {
-                Task<byte[]> compresTask = CompressPhotoInJpeg(item, 1280, 1024);
-                compresTasks.Add(compresTask);
+                Task<byte[]> compressTask = CompressPhotoInJpeg(item, 1280, 1024);
+                compressTasks.Add(compressTask);
             }
 
             // The photos compress in parallel; reading Result afterwards keeps them in the order
             // the selector holds them.
-            byte[][] compressedPhotos = await Task.WhenAll(compresTasks.ToArray());
+            byte[][] compressedPhotos = await Task.WhenAll(compressTasks.ToArray());
 
-            foreach (Task<byte[]> compresTask in compresTasks)
+            foreach (Task<byte[]> compressTask in compressTasks)
             {
-                photosBytes.Add(compresTask.Result);
+                photosBytes.Add(compressTask.Result);
             }
 
             // Replaced only once every check has passed, so a failed send leaves the previous byte
@@ -717,8 +717,8 @@ namespace BriveRa.Droid.Activities
                 return;
             }
 
-            string prefrenceTitle = Resources.GetString(BriveRa.Resource.String.preferences_request_user_file);
-            ISharedPreferencesEditor editor = this.GetSharedPreferences(prefrenceTitle, FileCreationMode.Private).Edit();
+            string preferencesFileName = Resources.GetString(BriveRa.Resource.String.preferences_request_user_file);
+            ISharedPreferencesEditor editor = this.GetSharedPreferences(preferencesFileName, FileCreationMode.Private).Edit();
 
             String firstName = FindViewById<Controls.InformationFieldView>(Resource.Id.informationFieldFirstName).Content;
             String lastName = FindViewById<Controls.InformationFieldView>(Resource.Id.informationFieldLastName).Content;
@@ -728,26 +728,26 @@ namespace BriveRa.Droid.Activities
             // Only non-empty values are written, so a blank field keeps the value saved before.
             if (!string.IsNullOrWhiteSpace(firstName))
             {
-                string firstNameEditor = Resources.GetString(BriveRa.Resource.String.preferences_request_user_firstname);
-                editor.PutString(firstNameEditor, firstName);
+                string firstNameKey = Resources.GetString(BriveRa.Resource.String.preferences_request_user_firstname);
+                editor.PutString(firstNameKey, firstName);
             }
 
             if (!string.IsNullOrWhiteSpace(lastName))
             {
-                string lastNameEditor = Resources.GetString(BriveRa.Resource.String.preferences_request_user_lastname);
-                editor.PutString(lastNameEditor, lastName);
+                string lastNameKey = Resources.GetString(BriveRa.Resource.String.preferences_request_user_lastname);
+                editor.PutString(lastNameKey, lastName);
             }
 
             if (!string.IsNullOrWhiteSpace(email))
             {
-                string emailEditor = Resources.GetString(BriveRa.Resource.String.preferences_request_user_email);
-                editor.PutString(emailEditor, email);
+                string emailKey = Resources.GetString(BriveRa.Resource.String.preferences_request_user_email);
+                editor.PutString(emailKey, email);
             }
 
             if (!string.IsNullOrWhiteSpace(phone))
             {
-                string phoneEditor = Resources.GetString(BriveRa.Resource.String.preferences_request_user_phone);
-                editor.PutString(phoneEditor, phone);
+                string phoneKey = Resources.GetString(BriveRa.Resource.String.preferences_request_user_phone);
+                editor.PutString(phoneKey, phone);
             }
 
             editor.Apply();

@@ -3,7 +3,7 @@ using Android.OS;
 using Android.Webkit;
 using Android.Widget;
 using BriveRa.Configuration;
-using JUsing = BriveRa.Common.Properties;
+using CommonProperties = BriveRa.Common.Properties;
 
 namespace BriveRa.Droid.Activities
 {
@@ -22,7 +22,7 @@ namespace BriveRa.Droid.Activities
             var backArrow = FindViewById<ImageButton>(Resource.Id.backArrow);
             backArrow.Click += (o, e) => Finish();
 
-            var privacypolicy = JUsing.Resources.PrivacyPolicyHtmlContent;
+            var privacypolicy = CommonProperties.Resources.PrivacyPolicyHtmlContent;
             var openDataCity = ConfigManager.Instance.Config.CityName;
             var dpoMail = ConfigManager.Instance.Config.DpoEmail;
             // {0} receives the city name and {1} the DPO e-mail. Literal braces in the HTML must

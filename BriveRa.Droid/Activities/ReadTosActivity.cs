@@ -2,7 +2,7 @@ using Android.App;
 using Android.OS;
 using Android.Webkit;
 using Android.Widget;
-using JUsing = BriveRa.Common.Properties;
+using CommonProperties = BriveRa.Common.Properties;
 using BriveRa.Configuration;
 namespace BriveRa.Droid.Activities
 {
@@ -23,7 +23,7 @@ namespace BriveRa.Droid.Activities
             FindViewById<TextView>(Resource.Id.toolTitle).SetText(Resource.String.term_of_use);
 
             var webview = FindViewById<WebView>(Resource.Id.webView);
-            var html = JUsing.Resources.TermsOfServiceHtmlContent;
+            var html = CommonProperties.Resources.TermsOfServiceHtmlContent;
             var openDataCity = ConfigManager.Instance.Config.CityName;
             var dpoMail = ConfigManager.Instance.Config.DpoEmail;
             // {0} receives the city name and {1} the DPO e-mail. Literal braces in the HTML must

@@ -35,14 +35,14 @@ namespace BriveRa.Droid.Activities
         WindowSoftInputMode = SoftInput.StateAlwaysHidden)]
     public class RequestDetailsActivity : AppCompatActivity
     {
-        public static readonly string BundleKeyIsRequestLocale = "isRequestLocale";
+        public static readonly string BundleKeyIsRequestLocal = "isRequestLocale";
         public static readonly string BundleKeyRequestId = "requestId";
         public static readonly string BundleKeyRequest = "request";
         private bool _followed;
         private int _followersCount;
         private GeoreportManager _georeportManager;
 
-        private readonly int[] ImageviewIds =
+        private readonly int[] _imageViewIds =
             { Resource.Id.screenshot_01, Resource.Id.screenshot_02, Resource.Id.screenshot_03, Resource.Id.screenshot_04 };
 
         private readonly int[] _photoCellIds =
@@ -51,7 +51,7 @@ namespace BriveRa.Droid.Activities
         public const int PhotoGridCellSizeInDp = 130;
         private Android.Views.IMenu _menu;
         private View _coordinator;
-        private bool _isRequestLocale;
+        private bool _isRequestLocal;
 
         private GeoreportManager GeoreportManager
         {
@@ -83,11 +83,11 @@ namespace BriveRa.Droid.Activities
             SupportActionBar.SetDisplayHomeAsUpEnabled(true);
             SupportActionBar.SetDisplayShowHomeEnabled(true);
 
-            _isRequestLocale = Intent.GetBooleanExtra(BundleKeyIsRequestLocale, true);
+            _isRequestLocal = Intent.GetBooleanExtra(BundleKeyIsRequestLocal, true);
 
             // The boolean extra defaults to true, so a launch without it loads from the local
             // repository by requestId rather than parsing a JSON extra.
-            if (_isRequestLocale)
+            if (_isRequestLocal)
             {
                 string requestId = Intent.GetStringExtra(BundleKeyRequestId);
                 RequestRepository repository = MainApplication.Current.RequestRepository;
@@ -118,8 +118,8 @@ namespace BriveRa.Droid.Activities
 
             string statusFormat = Resources.GetString(Resource.String.request_status_arguments);
             string status = _request.DetailedStatus.ToFriendlyString(Resources);
-            string statusMonitorSupport = string.Format(statusFormat, status, _request.UpdatedDatetime.ToString("g"));
-            FindViewById<TextView>(Resource.Id.labelStatus).Text = statusMonitorSupport;
+            string statusText = string.Format(statusFormat, status, _request.UpdatedDatetime.ToString("g"));
+            FindViewById<TextView>(Resource.Id.labelStatus).Text = statusText;
 
             string service = _request.ServiceName;
             if (!string.IsNullOrWhiteSpace(_request.ExternalId))
@@ -137,7 +137,7 @@ namespace BriveRa.Droid.Activities
 
             var photosPath = new List<string>();
 
-            if (_isRequestLocale)
+            if (_isRequestLocal)
             {
                 var photos = await MainApplication.Current.PhotoRepository.FindByAsync(p =>
                     p.RequestId == _request.ServiceRequestId);
@@ -162,8 +162,8 @@ namespace BriveRa.Droid.Activities
                 for (int i = 0; i < photosPath.Count; i++)
                 {
                     FindViewById(_photoCellIds[i]).Visibility = ViewStates.Visible;
-                    var imageView = FindViewById<ImageView>(ImageviewIds[i]);
-                    if (_isRequestLocale)
+                    var imageView = FindViewById<ImageView>(_imageViewIds[i]);
+                    if (_isRequestLocal)
                     {
                         Square.Picasso.Picasso.Get()
                             .Load(new Java.IO.File(photosPath[i]))
@@ -196,7 +196,7 @@ namespace BriveRa.Droid.Activities
 
             // Put screenshot; a stored request sent while its map could not be downloaded has none
             // and gets a static map as a remote one does.
-            if (_isRequestLocale && _request.ScreenshotPath != null)
+            if (_isRequestLocal && _request.ScreenshotPath != null)
                 FindViewById<ImageView>(Resource.Id.imageview_map).SetImageURI(Uri.FromFile(new Java.IO.File(_request.ScreenshotPath)));
             else
             {
@@ -219,7 +219,7 @@ namespace BriveRa.Droid.Activities
                     // fetched and the category marker is drawn onto it; any failure only shows a
                     // snackbar and leaves the map view empty.
                     Bitmap map = await new GoogleStaticMapService(this).GetMap(location, screenWidth, screenHeight, 17.0f);
-                    Bitmap bmpWithIcon = Tools.AddIconToMap(this, map, _request.Icon, _isRequestLocale);
+                    Bitmap bmpWithIcon = Tools.AddIconToMap(this, map, _request.Icon, _isRequestLocal);
                     this.FindViewById<ImageView>(Resource.Id.imageview_map).SetImageBitmap(bmpWithIcon);
                 }
                 catch (Exception)
@@ -353,7 +353,7 @@ namespace BriveRa.Droid.Activities
                 string tenantId = TenantHelper.GetTenantId(this);
                 // The local copy is updated only for requests loaded from the repository and only
                 // when the server reports success; a request passed as JSON is never written back.
-                if (await GeoreportManager.FollowRequestAsync(tenantId, _request.ServiceRequestId, _followed, profileId) && _isRequestLocale)
+                if (await GeoreportManager.FollowRequestAsync(tenantId, _request.ServiceRequestId, _followed, profileId) && _isRequestLocal)
                 {
                     RequestRepository repository = MainApplication.Current.RequestRepository;
                     _request.Followed = _followed;

@@ -50,8 +50,8 @@ namespace BriveRa.Droid.Activities
             string preferencesFileName = Resources.GetString(Resource.String.preferences_shared_file_name);
             ISharedPreferences sharedPreferences = GetSharedPreferences(preferencesFileName, FileCreationMode.Private);
 
-            string tenantKeyKey = Resources.GetString(Resource.String.tenant_key);
-            string tenant = sharedPreferences.GetString(tenantKeyKey, null);
+            string tenantPreferenceKey = Resources.GetString(Resource.String.tenant_key);
+            string tenant = sharedPreferences.GetString(tenantPreferenceKey, null);
 
             // When a tenant is already saved, MainActivity is opened and this activity finishes.
             if (tenant != null)
@@ -137,19 +137,19 @@ namespace BriveRa.Droid.Activities
                 Log.Debug(Tag, "Activation du loader.");
                 SetLoaderVisibility(ViewStates.Visible);
                 Log.Info(Tag, $"Recherche du tenant pour code '{code}.…");
-                var codeFinal = await MultiTenantsManager.FindTenantByCodeAsync(code);
-                Log.Info(Tag, $"Le code '{code}' correspond au tenant '{codeFinal}'.");
+                var tenantId = await MultiTenantsManager.FindTenantByCodeAsync(code);
+                Log.Info(Tag, $"Le code '{code}' correspond au tenant '{tenantId}'.");
 
                 Log.Info(Tag, "Sauvegarde du tenant dans les shared preferences…");
                 var prefFileName = Resources.GetString(Resource.String.preferences_shared_file_name);
                 var prefs = GetSharedPreferences(prefFileName, FileCreationMode.Private).Edit();
-                var tenantKeyKey = Resources.GetString(Resource.String.tenant_key);
+                var tenantPreferenceKey = Resources.GetString(Resource.String.tenant_key);
                 // The stored value is the tenant returned by the lookup, not the typed code.
-                prefs.PutString(tenantKeyKey, codeFinal);
+                prefs.PutString(tenantPreferenceKey, tenantId);
                 prefs.Apply();
                 Log.Info(Tag, $"Sauvegarde appliquée.");
 
-                _tenant = codeFinal;
+                _tenant = tenantId;
                 success = true;
             }
             catch (InvalidTenantCodeException exc)

@@ -88,9 +88,9 @@ namespace BriveRa.Droid.Adapters
         public bool IsFilteringPerforming { get; private set; }
         private bool IsFilteringCancelled { get; set; }
 
-        public GooglePlacesSuggestionFilter(GeoAutoCompleteAdapter WidgetAdapter, IPlacesClient placesClient) : base()
+        public GooglePlacesSuggestionFilter(GeoAutoCompleteAdapter adapter, IPlacesClient placesClient) : base()
         {
-            _adapter = WidgetAdapter;
+            _adapter = adapter;
             SessionToken = AutocompleteSessionToken.NewInstance();
             _placesClient = placesClient;
         }

@@ -57,7 +57,7 @@ namespace BriveRa.Droid.Controllers
             _listview.SetAdapter(_adapter);
             _listview.SetGroupIndicator(null);
             _listview.Clickable = true;
-            _listview.GroupExpand += OnGroupExpended;
+            _listview.GroupExpand += OnGroupExpanded;
             _listview.ChildClick += OnServiceSelected;
 
             var closeButton = container.FindViewById<ImageButton>(Resource.Id.close_imgButton);
@@ -65,8 +65,8 @@ namespace BriveRa.Droid.Controllers
 
             _activity = activity;
             this._baseMenu = _activity.FindViewById(Resource.Id.navigation_bar);
-            var organisationServiceId = TenantHelper.GetTenantId(_activity);
-            _georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(organisationServiceId);
+            var tenantId = TenantHelper.GetTenantId(_activity);
+            _georeportManager = GeoreportManagerFactory.GetTenantGeoreportManager(tenantId);
         }
 
         public void ShowPopup()
@@ -122,7 +122,7 @@ namespace BriveRa.Droid.Controllers
                     //Show SnackBar and proposés de se connecter
                     Snackbar snackbar = Snackbar.Make(this._baseMenu, Resource.String.require_account, Snackbar.LengthLong);
 
-                    snackbar.SetAction(Resource.String.login, (View) =>
+                    snackbar.SetAction(Resource.String.login, v =>
                     {
                         // Switches to the user information screen and updates the bottom
                         // navigation so the selected tab matches.
@@ -169,7 +169,7 @@ namespace BriveRa.Droid.Controllers
         /// Collapses the previously open group so only one stays expanded. The stored index is not
         /// cleared when a group is collapsed by hand or by CollapseAll.
         /// </summary>
-        public void OnGroupExpended(object sender, ExpandableListView.GroupExpandEventArgs e)
+        public void OnGroupExpanded(object sender, ExpandableListView.GroupExpandEventArgs e)
         {
             if (_openGroupIndex == e.GroupPosition)
                 return;

@@ -272,14 +272,14 @@ namespace BriveRa.Droid.Controllers
                         return;
 
                     // Assumes data is not null for a successful gallery pick.
-                    Uri imageURi = data.Data;
+                    Uri imageUri = data.Data;
                     _buttonRemovePhoto.Visibility = ViewStates.Visible;
 
                     // Verify that path exists.
-                    var stream = _context.ContentResolver.OpenInputStream(imageURi);
+                    var stream = _context.ContentResolver.OpenInputStream(imageUri);
                     stream.Close();
 
-                    _adapter.AddPhotoFromUri(imageURi);
+                    _adapter.AddPhotoFromUri(imageUri);
 
                     if (_adapter.IsFull)
                         DisableActionButtons();

@@ -150,7 +150,7 @@ namespace BriveRa.Droid.Controls
         /// This constructor and the single-argument one skip attribute reading, so the fields keep
         /// their C# defaults, with enabled starting true.
         /// </summary>
-        public InformationFieldView(Context context, IAttributeSet attrs, int defStylAttr) : base(context, attrs, defStylAttr)
+        public InformationFieldView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             InitializeViews(context);
         }
@@ -276,11 +276,11 @@ namespace BriveRa.Droid.Controls
         /// <summary>
         /// Resets the title style before setting the content colour for the enabled state.
         /// </summary>
-        private void ApplyDisabledStyle(bool _enabled)
+        private void ApplyDisabledStyle(bool enabled)
         {
             ApplyNormalStyle();
 
-            if (!_enabled)
+            if (!enabled)
             {
                 _contentEditText.SetTextColor(Color.LightGray);
             }
@@ -301,8 +301,8 @@ namespace BriveRa.Droid.Controls
             {
                 // The required suffix is the field_required resource in lower case, giving for
                 // example "Email (required)".
-                var optional = _contentEditText.Resources.GetString(Resource.String.field_required).ToLower();
-                _titleTextView.Text = $"{_title} ({optional})";
+                var required = _contentEditText.Resources.GetString(Resource.String.field_required).ToLower();
+                _titleTextView.Text = $"{_title} ({required})";
             }
             else
             {

@@ -177,10 +177,10 @@ namespace BriveRa.Droid.Fragments
 			// Both the id and the whole request as JSON are passed so the detail screen can
 			// display it without another fetch.
 			intentDetail.PutExtra(RequestDetailsActivity.BundleKeyRequestId, request.ServiceRequestId);
-			string jsonAddress = JsonConvert.SerializeObject(request);
-			intentDetail.PutExtra(RequestDetailsActivity.BundleKeyRequest, jsonAddress);
+			string requestJson = JsonConvert.SerializeObject(request);
+			intentDetail.PutExtra(RequestDetailsActivity.BundleKeyRequest, requestJson);
 			// Marks the request as coming from the server rather than stored locally.
-			intentDetail.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, false);
+			intentDetail.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, false);
 			StartActivity(intentDetail);
 		}
 

@@ -64,15 +64,15 @@ namespace BriveRa.Droid.Fragments
 			};
 			rowTenantInfo.SetPadding(Tools.ToPixel(16), Tools.ToPixel(8), Tools.ToPixel(16), Tools.ToPixel(8));
 			rowTenantInfo.SetMinimumHeight(Tools.ToPixel(48));
-			var textViewtenantInfo = new TextView(Activity)
+			var textViewTenantInfo = new TextView(Activity)
 			{
 				Text = TenantHelper.GetTenantId(Activity),
 				LayoutParameters = new TableRow.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent),
 				Gravity = GravityFlags.CenterVertical,
 				TextSize = 16
 			};
-			TextViewCompat.SetTextAppearance(textViewtenantInfo, Resource.Style.MainText);
-			rowTenantInfo.AddView(textViewtenantInfo);
+			TextViewCompat.SetTextAppearance(textViewTenantInfo, Resource.Style.MainText);
+			rowTenantInfo.AddView(textViewTenantInfo);
 			view.AddView(rowTenantInfo, new TableLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
 
 			return view;

@@ -246,7 +246,7 @@ namespace BriveRa.Droid.Fragments
             // details screen is left to load them by that id.
             if (!request.IsLocal)
             {
-                intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, false);
+                intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, false);
 
                 var serializedRequest = JsonConvert
                     .SerializeObject(request);

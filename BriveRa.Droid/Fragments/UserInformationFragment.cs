@@ -44,7 +44,7 @@ namespace BriveRa.Droid.Fragments
         private View _root = null;
         private InformationFieldView _fieldFirstName = null, _fieldLastName = null, _fieldEmail = null, _fieldPhone = null;
         private ImageButton _facebookLoginButton = null;
-        private CircleImageView _profilImage;
+        private CircleImageView _profileImage;
         private LinearLayout _loginButtonsLinearLayout, _logOutButtonsLinearLayout;
         private LinearLayout _messageSub1LinearLayout;
         private LinearLayout _messageSub2LinearLayout;
@@ -60,7 +60,7 @@ namespace BriveRa.Droid.Fragments
         /// OnActivityResult when the result returns. Each click replaces the previous instance.
         /// </summary>
         public static GoogleAuthenticator GoogleAuthenticator;
-        private GoogleSignInClient mGoogleApiClient;
+        private GoogleSignInClient _googleSignInClient;
         private ConfigManager _configManager;
         static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
@@ -86,7 +86,7 @@ namespace BriveRa.Droid.Fragments
             GoogleSignInOptions gso = gsoBuilder.Build();
             // Built once per fragment instance; every Google login click reuses this client's
             // sign-in intent.
-            mGoogleApiClient = GoogleSignIn.GetClient(Activity, gso);
+            _googleSignInClient = GoogleSignIn.GetClient(Activity, gso);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -125,7 +125,7 @@ namespace BriveRa.Droid.Fragments
             _logOutMediaSocialButton.Click += OnDisconnectFromMediaButtonClicked;
 
             _loginButtonsLinearLayout = _root.FindViewById<LinearLayout>(Resource.Id.loginButtons);
-            _profilImage = _root.FindViewById<CircleImageView>(Resource.Id.profileImage);
+            _profileImage = _root.FindViewById<CircleImageView>(Resource.Id.profileImage);
 
             _logOutButtonsLinearLayout = _root.FindViewById<LinearLayout>(Resource.Id.logout);
             _messageSub1LinearLayout = _root.FindViewById<LinearLayout>(Resource.Id.messageSub1LinearLayout);
@@ -530,7 +530,7 @@ namespace BriveRa.Droid.Fragments
             // Downloads off the UI thread. The form below is filled only after the image fetch
             // finishes or fails.
             Bitmap imageBitmap = await GetImageBitmapFromUrl(accountProfile.Picture);
-            _profilImage.SetImageBitmap(imageBitmap);
+            _profileImage.SetImageBitmap(imageBitmap);
             string firstName = accountProfile.FirstName;
 
             // Focus moves down the chain past each field that gets filled and locked. It lands on
@@ -573,7 +573,7 @@ namespace BriveRa.Droid.Fragments
             // A fresh authenticator is stored in the static field before starting sign-in, so
             // OnActivityResult reports to this fragment.
             GoogleAuthenticator = new GoogleAuthenticator(this);
-            var signInIntent = mGoogleApiClient.SignInIntent;
+            var signInIntent = _googleSignInClient.SignInIntent;
             StartActivityForResult(signInIntent, Constants.GoogleSignIn);
         }
 
@@ -617,7 +617,7 @@ namespace BriveRa.Droid.Fragments
                     if (imageBytes != null && imageBytes.Length > 0)
                     {
                         imageBitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
-                        _profilImage.SetFillColorResource(ConstantsOpen311.ColorOrange);
+                        _profileImage.SetFillColorResource(ConstantsOpen311.ColorOrange);
                     }
                 }
             }
@@ -654,8 +654,8 @@ namespace BriveRa.Droid.Fragments
                 _logOutButtonsLinearLayout.Visibility = ViewStates.Gone;
                 _messageMainTextView.Text = GetString(Resource.String.TEXT_MESSAGE_NO_ONNECTED_TO_MEDIA);
                 _messageMainTextView.SetTypeface(Typeface.Default, TypefaceStyle.Normal);
-                _profilImage.SetImageResource(Resource.Drawable.account_grey);
-                _profilImage.SetFillColorResource(Resource.Color.text_grey_light_background);
+                _profileImage.SetImageResource(Resource.Drawable.account_grey);
+                _profileImage.SetFillColorResource(Resource.Color.text_grey_light_background);
             });
             builder.SetNegativeButton(Resource.String.CANCEL, (o, eargs) => { });
             builder.Show();

@@ -16,7 +16,7 @@ namespace BriveRa.Droid.Managers
 			string sharedPrefFileName = context.Resources.GetString(Resource.String.shared_pref_name);
 			ISharedPreferences sharedPref = context.GetSharedPreferences(sharedPrefFileName, FileCreationMode.Private);
 
-			// Chercher le code de municipalité dans les préférences partagées (standbay), sinon, on prend celui du fichier de config.
+			// Chercher le code de municipalité dans les préférences partagées, sinon, on prend celui du fichier de config.
 			string cityCodeDefault = ConfigManager.Instance.Config.TenantId;
 			string cityCodeKey = context.Resources.GetString(Resource.String.shared_pref_tenant_id_key);
 			return sharedPref.GetString(cityCodeKey, cityCodeDefault);

@@ -44,7 +44,7 @@ namespace BriveRa.Droid.Services
 
             // Both target activities get the request extras, so the terms screen can pass them on
             // after acceptance.
-            notificationIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, true);
+            notificationIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, true);
             notificationIntent.PutExtra(RequestDetailsActivity.BundleKeyRequestId, requestId);
             notificationIntent.AddFlags(ActivityFlags.ClearTop);
 

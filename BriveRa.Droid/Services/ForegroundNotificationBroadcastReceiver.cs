@@ -29,7 +29,7 @@ namespace BriveRa.Droid.Services
             string requestId = intent.GetStringExtra(MyFcmListenerService.BundleKeyRequestId);
 
             Intent requestDetailsIntent = new Intent(Context, typeof(RequestDetailsActivity));
-            requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, true);
+            requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, true);
             requestDetailsIntent.PutExtra(RequestDetailsActivity.BundleKeyRequestId, requestId);
 
             Snackbar snackbar = Snackbar.Make(this.SnackbarParentView, Resource.String.notification_message, Snackbar.LengthIndefinite);

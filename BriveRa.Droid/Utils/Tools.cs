@@ -131,7 +131,7 @@ namespace BriveRa.Droid.Utils
         /// Draws a filled circle 24 dp wide centred on a copy of the marker bitmap, then the named
         /// icon at 16 dp inside it; the input bitmap is left untouched.
         /// </summary>
-        public static Bitmap AddIconToMap(Context context, Bitmap map, string iconName, bool isRequestLocale)
+        public static Bitmap AddIconToMap(Context context, Bitmap map, string iconName, bool isRequestLocal)
         {
             // Throws KeyNotFoundException when iconName has no entry in the dictionary.
             var rid = MainApplication.Current.DrawableIdByIconName[iconName];
@@ -153,7 +153,7 @@ namespace BriveRa.Droid.Utils
             int bottom = (map.Height + size) / 2;
             RectF oval = new RectF(left, top, right, bottom);
 
-            int colorId = isRequestLocale ? Resource.Color.cerise : Resource.Color.markerOnlinePrimaryColor;
+            int colorId = isRequestLocal ? Resource.Color.cerise : Resource.Color.markerOnlinePrimaryColor;
 
             Color paintColor = new Color(ContextCompat.GetColor(context, colorId));
             Paint paint = new Paint();

@@ -144,14 +144,14 @@ namespace BriveRa.Droid.Fragments.MapFragment
                 // JSON.
                 if (clickedMarker is LocalMarker)
                 {
-                    intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, true);
+                    intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, true);
                     intent.PutExtra(RequestDetailsActivity.BundleKeyRequestId, clickedMarker.RequestId);
                 }
                 else
                 {
                     string requestJson = JsonConvert.SerializeObject(clickedMarker.Request);
                     intent.PutExtra(RequestDetailsActivity.BundleKeyRequest, requestJson);
-                    intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocale, false);
+                    intent.PutExtra(RequestDetailsActivity.BundleKeyIsRequestLocal, false);
                 }
                 StartActivity(intent);
             }
@@ -163,7 +163,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
         /// </summary>
         private void OnTargetMarkerTapped(object sender, EventArgs e)
         {
-            StartCameraTargetReversGeocoding();
+            StartCameraTargetReverseGeocoding();
             _snackbar?.Dismiss();
             _addressBar.Visibility = ViewStates.Invisible;
             _progressBar.Visibility = ViewStates.Visible;
@@ -674,7 +674,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
                               "liste a échoué. Nouvelle tentative…");
 
                 // On lance une autre tentative.
-                StartCameraTargetReversGeocoding();
+                StartCameraTargetReverseGeocoding();
                 try
                 {
                     var finalAddress = await _reverseGeocodeTask;
@@ -682,7 +682,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
                 }
                 catch ( Exception e2 )
                 {
-                    Log.Error(e2, "Deuxième échec du reverse gecoding. Abandon.");
+                    Log.Error(e2, "Deuxième échec du reverse geocoding. Abandon.");
                     _snackbar = Snackbar
                                  .Make(_baseMenu, Resources.GetString(Resource.String.unable_to_retrieve_current_position),
                                        Snackbar.LengthLong);
@@ -715,7 +715,7 @@ namespace BriveRa.Droid.Fragments.MapFragment
         /// <summary>
         /// Lance un reverse geocoding sur l'emplacement actuel du centre de la carte.
         /// </summary>
-        private void StartCameraTargetReversGeocoding()
+        private void StartCameraTargetReverseGeocoding()
         {
             // Cancels any lookup still running before starting a new one, so _reverseGeocodeTask
             // always matches the latest centre.
