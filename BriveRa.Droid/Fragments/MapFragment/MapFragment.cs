@@ -1173,6 +1173,8 @@ namespace BriveRa.Droid.Fragments.MapFragment
         {
             Log.Debug("OnDestroy");
 
+            // Gives back this screen's location request, so a late fix doesn't reach a destroyed screen.
+            StopLocationUpdate();
             _mapView.OnDestroy();
             base.OnDestroy();
         }

@@ -125,6 +125,17 @@ namespace BriveRa.Tests.App
                 Assert.Contains("map_view MapView camera (45.16,1.53)", phone.Do("tap my_location"));
             }
 
+            // The fix comes after the map screen that asked for it was replaced by another tab and a new map.
+            Directory.Delete(_data, true);
+            using (var phone = OnTheMap())
+            {
+                phone.Do("nav navigation_requestfragment");
+                phone.Do("nav navigation_mapfragment");
+                Assert.DoesNotContain("crash:", phone.Do("location 45.15 1.52"));
+                phone.Do("camera 45.1 1.6 15");
+                Assert.Contains("map_view MapView camera (45.15,1.52)", phone.Do("tap my_location"));
+            }
+
             Directory.Delete(_data, true);
             using (var phone = OnTheMap(permission: "negative"))
             {
